@@ -3,7 +3,6 @@ using Rg.Plugins.Popup.Services;
 using ElvaTor.Common;
 using Acr.UserDialogs;
 using Syncfusion.XForms.Buttons;
-using ElvaTor.Pages.Accounts;
 using ElvaTor.Converter;
 
 namespace ElvaTor.Views.Home

@@ -14,7 +14,7 @@ namespace ElvaTor.Views.Home
             }
 			var webview = new WebView
 			{
-				Source = new UrlWebViewSource { Url = "https://exchange.example/home/ChartDetails?curr=" + targetCurrency +"_"+ referenceCurrency+ ParamForSource }
+				Source = new UrlWebViewSource { Url = Common.Constants.Url("https://exchange.example/home/ChartDetails?curr=" + targetCurrency +"_"+ referenceCurrency+ ParamForSource) }
 			};
 			Content = webview;
 		}

@@ -7,7 +7,6 @@ using ElvaTor.Services;
 using ZXing.Mobile;
 using ZXing.Net.Mobile.Forms;
 using ElvaTor.Common;
-using ElvaTor.MvvmInfrastructure;
 using Plugin.Connectivity;
 
 namespace ElvaTor.Views.Account

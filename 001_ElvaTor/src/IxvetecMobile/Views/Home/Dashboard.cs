@@ -1980,7 +1980,7 @@ namespace ElvaTor.Views.Home
 		#region Live Updates of New Orders
 		async Task InitializeHubConnection()
         {
-            CoinRateHubConnection = new HubConnectionBuilder().WithUrl("https://orders.exchange.example/coinratehub").Build();
+            CoinRateHubConnection = new HubConnectionBuilder().WithUrl(Constants.Url("https://orders.exchange.example/coinratehub")).Build();
             CoinRateHubConnection.On<CoinOrder>("addNewOrder", (order)=>
                 {
                     if ((order.TargetCurrency != TargetCurrency.CoinType) || (order.ReferenceCurrency != ReferenceCurrency.CoinType))

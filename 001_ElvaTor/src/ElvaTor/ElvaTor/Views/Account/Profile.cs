@@ -168,7 +168,7 @@ namespace ElvaTor.Views.Account
                     Helper.SetSetting("CountryName", userDetails.Country);
                     foreach (var i in userDetails.Contacts)
                     {
-                        if (i.ContactType == ContactType.Email)
+                        if (i.ContactType == UserContactType.Email)
                         {
                             EntryUserName.Text = i.Contact;
                         }

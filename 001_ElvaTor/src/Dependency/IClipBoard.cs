@@ -1,0 +1,7 @@
+namespace ElvaTor.Dependency
+{
+    public interface IClipBoard
+    {
+        void CopyToClipboard(string text);
+    }
+}

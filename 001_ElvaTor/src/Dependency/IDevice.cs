@@ -1,0 +1,7 @@
+namespace ElvaTor.Dependency
+{
+    public interface IDevice
+    {
+        string GetIdentifier();
+    }
+}

@@ -1,0 +1,9 @@
+namespace ElvaTor.Models
+{
+    public class CurrencyData
+    {
+        public string CurrencyName { get; set; }
+        public string Symbol { get; set; }
+        public decimal Rate { get; set; }
+    }
+}

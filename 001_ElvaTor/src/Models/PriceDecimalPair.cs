@@ -1,0 +1,8 @@
+namespace ElvaTor.Models
+{
+    public class PriceDecimalPair
+    {
+        public string Title { get; set; }
+        public int Value { get; set; }
+    }
+}

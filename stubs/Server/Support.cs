@@ -1,0 +1,51 @@
+// Stand-in for the exchange's support desk (orders API area "Support"): a user's chat with the exchange; the exchange's answers are seeded (seed.json "supportMessages"), its staff is not rebuilt.
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+namespace ElvaTor.Server
+{
+    public enum SupportMessageSide
+    {
+        User = 0,
+        Exchange = 1
+    }
+
+    public class SupportMessage
+    {
+        public string UserId { get; set; }
+        public string Message { get; set; }
+        public SupportMessageSide MessageSide { get; set; }
+        public DateTime CreatedOn { get; set; }
+    }
+
+    public partial class Store
+    {
+        public List<SupportMessage> SupportMessages { get; } = Seed["supportMessages"]?.Deserialize<List<SupportMessage>>(SeedOptions) ?? new List<SupportMessage>();
+    }
+
+    public static partial class ServerHost
+    {
+        static readonly JsonSerializerOptions SupportOptions = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
+
+        static partial void MapSupport(WebApplication app)
+        {
+            Api.Handlers["Support/GetSupportMessages"] = (body, context) =>
+            {
+                JsonNode options = body["options"] ?? throw new ArgumentException("No options");
+                string userId = (string)options["UserId"];
+                Store.Current.CheckToken(userId, (string)options["UserToken"]);
+                int pageNumber = (int)options["PageNumber"], pageSize = (int)options["PageSize"];
+                return Store.Current.SupportMessages.Where(m => m.UserId == userId).OrderByDescending(m => m.CreatedOn).Skip(pageNumber * pageSize).Take(pageSize).ToList();
+            };
+            Api.Handlers["Support/SendSupportMessage"] = (body, context) =>
+            {
+                SupportMessage message = body["message"]?.Deserialize<SupportMessage>(SupportOptions) ?? throw new ArgumentException("No message");
+                Store.Current.CheckToken(message.UserId, (string)body["token"]);
+                if (string.IsNullOrWhiteSpace(message.Message) || message.Message.Length > 2000)
+                    return false;
+                Store.Current.SupportMessages.Add(new SupportMessage { UserId = message.UserId, Message = message.Message, MessageSide = SupportMessageSide.User, CreatedOn = DateTime.Now });
+                return true;
+            };
+        }
+    }
+}
