@@ -50,6 +50,9 @@ namespace ElvaTor.Phone
                     case SegmentedControl segmented:
                         segmented.SelectedSegment = segmented.Children.ToList().FindIndex(o => o.Text == text);
                         return;
+                    case Page tab when tab.Parent is TabbedPage tabbed:
+                        tabbed.CurrentPage = tab;
+                        return;
                     case SfSegmentedControl sfSegmented:
                         sfSegmented.SelectedIndex = ((IEnumerable<SfSegmentItem>)sfSegmented.ItemsSource).ToList().FindIndex(i => i.Text == text);
                         return;
@@ -234,7 +237,13 @@ namespace ElvaTor.Phone
                     texts = new[] { picker.Title, picker.SelectedIndex >= 0 ? picker.Items[picker.SelectedIndex] : null };
                     break;
                 case MenuItem item:
-                    texts = new[] { item.Text };
+                    texts = new[] { item.Text ?? (item.IconImageSource as FileImageSource)?.File ?? item.Icon?.File };
+                    break;
+                case Image image:
+                    texts = new[] { (image.Source as FileImageSource)?.File };
+                    break;
+                case Page tab when tab.Parent is TabbedPage:
+                    texts = new[] { tab.Title };
                     break;
                 case SfNumericUpDown numeric:
                     texts = new[] { numeric.Watermark, numeric.Value?.ToString() };

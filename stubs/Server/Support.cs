@@ -18,6 +18,14 @@ namespace ElvaTor.Server
         public DateTime CreatedOn { get; set; }
     }
 
+    public class GetSupportMessageOptions
+    {
+        public string UserId { get; set; }
+        public string UserToken { get; set; }
+        public int PageNumber { get; set; }
+        public int PageSize { get; set; }
+    }
+
     public partial class Store
     {
         public List<SupportMessage> SupportMessages { get; } = Seed["supportMessages"]?.Deserialize<List<SupportMessage>>(SeedOptions) ?? new List<SupportMessage>();
@@ -31,11 +39,10 @@ namespace ElvaTor.Server
         {
             Api.Handlers["Support/GetSupportMessages"] = (body, context) =>
             {
-                JsonNode options = body["options"] ?? throw new ArgumentException("No options");
-                string userId = (string)options["UserId"];
-                Store.Current.CheckToken(userId, (string)options["UserToken"]);
-                int pageNumber = (int)options["PageNumber"], pageSize = (int)options["PageSize"];
-                return Store.Current.SupportMessages.Where(m => m.UserId == userId).OrderByDescending(m => m.CreatedOn).Skip(pageNumber * pageSize).Take(pageSize).ToList();
+                GetSupportMessageOptions options = body["options"]?.Deserialize<GetSupportMessageOptions>(SupportOptions) ?? throw new ArgumentException("No options");
+                Store.Current.CheckToken(options.UserId, options.UserToken);
+                return Store.Current.SupportMessages.Where(m => m.UserId == options.UserId).OrderByDescending(m => m.CreatedOn)
+                    .Skip(options.PageNumber * options.PageSize).Take(options.PageSize).ToList();
             };
             Api.Handlers["Support/SendSupportMessage"] = (body, context) =>
             {
