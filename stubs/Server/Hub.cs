@@ -1,4 +1,5 @@
 // Stand-in for the exchange's coin-rate hub (SignalR /coinratehub) and the orders API area "Notification" that puts a connection in a pair's group.
+using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.SignalR;
 
 namespace ElvaTor.Server
@@ -6,6 +7,7 @@ namespace ElvaTor.Server
     public class CoinRateHub : Hub
     {
         public static readonly HashSet<string> Connections = new HashSet<string>();
+        public static readonly HashSet<(string Connection, string Group)> Members = new HashSet<(string Connection, string Group)>();
 
         public static string Group(CoinType target, CoinType reference)
         {
@@ -22,7 +24,10 @@ namespace ElvaTor.Server
         public override Task OnDisconnectedAsync(Exception exception)
         {
             lock (Store.Current)
+            {
                 Connections.Remove(Context.ConnectionId);
+                Members.RemoveWhere(m => m.Connection == Context.ConnectionId);
+            }
             return base.OnDisconnectedAsync(exception);
         }
     }
@@ -35,22 +40,27 @@ namespace ElvaTor.Server
         {
             app.MapHub<CoinRateHub>("/coinratehub");
             CoinRates = app.Services.GetRequiredService<IHubContext<CoinRateHub>>();
-            Api.Handlers["Notification/JoinCoinRateHubGroup"] = (body, context) =>
+            Api.Handlers["Notification/JoinCoinRateHubGroup"] = (body, context) => HubGroup(body, true);
+            Api.Handlers["Notification/LeaveCoinRateHubGroup"] = (body, context) => HubGroup(body, false);
+        }
+
+        static bool HubGroup(JsonNode body, bool join)
+        {
+            string connectionId = (string)body["connectionId"];
+            if (connectionId == null || !CoinRateHub.Connections.Contains(connectionId))
+                return false;
+            string group = CoinRateHub.Group(Read<CoinType>(body, "targetCurrency"), Read<CoinType>(body, "referenceCurrency"));
+            if (join)
             {
-                string connectionId = (string)body["connectionId"];
-                if (connectionId == null || !CoinRateHub.Connections.Contains(connectionId))
-                    return false;
-                CoinRates.Groups.AddToGroupAsync(connectionId, CoinRateHub.Group(Read<CoinType>(body, "targetCurrency"), Read<CoinType>(body, "referenceCurrency"))).GetAwaiter().GetResult();
-                return true;
-            };
-            Api.Handlers["Notification/LeaveCoinRateHubGroup"] = (body, context) =>
+                CoinRates.Groups.AddToGroupAsync(connectionId, group).GetAwaiter().GetResult();
+                CoinRateHub.Members.Add((connectionId, group));
+            }
+            else
             {
-                string connectionId = (string)body["connectionId"];
-                if (connectionId == null || !CoinRateHub.Connections.Contains(connectionId))
-                    return false;
-                CoinRates.Groups.RemoveFromGroupAsync(connectionId, CoinRateHub.Group(Read<CoinType>(body, "targetCurrency"), Read<CoinType>(body, "referenceCurrency"))).GetAwaiter().GetResult();
-                return true;
-            };
+                CoinRates.Groups.RemoveFromGroupAsync(connectionId, group).GetAwaiter().GetResult();
+                CoinRateHub.Members.Remove((connectionId, group));
+            }
+            return true;
         }
     }
 }

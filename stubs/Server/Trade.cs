@@ -121,7 +121,6 @@ namespace ElvaTor.Server
             Api.Handlers["Exchange/GetUserOrders"] = (body, context) =>
             {
                 GetOrdersOptions options = Read<GetOrdersOptions>(body, "options");
-                Console.Error.WriteLine("DEBUG " + body.ToJsonString());
                 store.CheckToken(options.UserId, (string)body["token"]);
                 return FindOrders(options);
             };

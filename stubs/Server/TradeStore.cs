@@ -190,6 +190,8 @@ namespace ElvaTor.Server
                 return "";
             if (order.OrderType == OrderType.Market && !Crossing(order).Any())
                 return "";
+            if (order.OrderType == OrderType.Market && buy)
+                locked = funds.Available;
             funds.Available -= locked;
             funds.Pending += locked;
             order.OrderId = Guid.NewGuid().ToString("N");

@@ -85,7 +85,7 @@ namespace ElvaTor.Server
             return wallet;
         }
 
-        static string NewAddress(CoinType coin, Network network)
+        string NewAddress(CoinType coin, Network network)
         {
             switch (network)
             {
@@ -96,7 +96,7 @@ namespace ElvaTor.Server
                 case Network.Tron:
                     return "T" + RandomNumberGenerator.GetString("123456789ABCDEFGHJKLMNPQRSTUVWXYZabcdefghijkmnopqrstuvwxyz", 33);
                 default:
-                    return (coin == CoinType.Bitcoin ? "bc1q" : coin.ToString().ToLowerInvariant() + "1q") + RandomNumberGenerator.GetString("qpzry9x8gf2tvdw0s3jn54khce6mua7l", 38);
+                    return (coin == CoinType.Bitcoin ? "bc1q" : Coin(coin).CoinAbbreviation.ToLowerInvariant() + "1q") + RandomNumberGenerator.GetString("qpzry9x8gf2tvdw0s3jn54khce6mua7l", 38);
             }
         }
 

@@ -16,6 +16,8 @@ namespace ElvaTor.Views.Home
 			{
 				Source = new UrlWebViewSource { Url = Common.Constants.Url("https://exchange.example/home/ChartDetails?curr=" + targetCurrency +"_"+ referenceCurrency+ ParamForSource) }
 			};
+			webview.Navigating += OnNavigating;
+			webview.Navigated += OnNavigated;
 			Content = webview;
 		}
 

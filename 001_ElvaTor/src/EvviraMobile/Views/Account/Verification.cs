@@ -195,6 +195,7 @@ namespace ElvaTor.Views.Account
                 DoVerifiedLogin resetPasswordPage = new DoVerifiedLogin(UserId, contact);
                 resetPasswordPage.Disappearing += (a,o) => {
 
+                    IsVerified = resetPasswordPage.IsVerified;
                     IsVerifying = false;
                 };
 

@@ -282,6 +282,7 @@ namespace ElvaTor.Views.Home
             Grid.SetRow(stackLayoutOrderTypeContainer, 1);
 			TapGestureRecognizer tapGestureRecognizerEntryOrderType = new TapGestureRecognizer();
 			tapGestureRecognizerEntryOrderType.Tapped += TapGestureRecognizerEntryOrderType_TappedAsync;
+			stackLayoutOrderTypeContainer.GestureRecognizers.Add(tapGestureRecognizerEntryOrderType);
 
 
 			LabelInputPriceInCurrency = new Label

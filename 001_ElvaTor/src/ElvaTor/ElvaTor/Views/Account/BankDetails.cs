@@ -193,6 +193,7 @@ namespace ElvaTor.Views.Account
                 Keyboard = Keyboard.Numeric
 
             };
+            EntryAccountNumber.TextChanged += EntryAccountNumber_TextChanged;
             Label label5 = new Label
             {
                 Text = "IFSC CODE",

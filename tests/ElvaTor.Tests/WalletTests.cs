@@ -1,0 +1,210 @@
+using Android.Content;
+using ElvaTor.Phone;
+using ElvaTor.Server;
+using Xamarin.Forms;
+using Xunit;
+
+namespace ElvaTor.Tests
+{
+    public class WalletTests
+    {
+        static User Holder(CoinType coin, decimal amount, bool verified = true, bool kyc = true)
+        {
+            var user = AccountTests.NewUser(verified, kyc);
+            lock (Store.Current)
+            {
+                Store.Current.Balance(user.Id, coin).Available = amount;
+            }
+            return user;
+        }
+
+        static Driver Open(User user, string item)
+        {
+            var driver = AccountTests.LogIn(user);
+            if (user.Contacts.All(c => c.Verified))
+            {
+                AccountTests.WaitHome(driver);
+            }
+            else
+            {
+                driver.WaitDialog("Kindly verify your contacts");
+                driver.Answer("Ok");
+            }
+            driver.Tap("Wallet");
+            driver.Tap(item);
+            return driver;
+        }
+
+        static Balance Balance(User user, CoinType coin)
+        {
+            lock (Store.Current)
+            {
+                var balance = Store.Current.Balance(user.Id, coin);
+                return new Balance { Available = balance.Available, Pending = balance.Pending };
+            }
+        }
+
+        static void Until(Driver driver, Func<bool> condition, string what)
+        {
+            driver.WaitFor(() => { lock (Store.Current) return condition() ? what : null; }, what);
+        }
+
+        static Dialog Expect(Driver driver, string text, Action action)
+        {
+            var seen = Host.Log.Count;
+            action();
+            return driver.WaitFor(() => Host.Log.Skip(seen).FirstOrDefault(d => d.Message == text || d.Title == text), "\"" + text + "\"");
+        }
+
+        static ClipboardManager Clipboard => (ClipboardManager)Android.App.Application.Context.GetSystemService(Context.ClipboardService);
+
+        [Fact]
+        public void BalanceListsEveryCoinAndSearchNarrowsIt()
+        {
+            var user = Holder(CoinType.USDT, 12.5m);
+            lock (Store.Current)
+            {
+                Store.Current.Balance(user.Id, CoinType.Bitcoin).Pending = 0.25m;
+            }
+            var driver = Open(user, "Balance");
+            driver.WaitText("12.50000000");
+            driver.WaitText("0.25000000");
+            Assert.Equal(new[] { "Bitkin", "Bitcoin", "USDT", "INR" }, Rows(driver).Select(r => r[1]));
+            Assert.Equal(new[] { "Coin", "Bitcoin", "0.25000000", "Total Balance", "Available balance", "0.00000000", "Pending balance", "0.25000000" }, Rows(driver)[1]);
+
+            Host.Run(() => Host.Descendants(driver.CurrentPage).OfType<SearchBar>().Single().Text = "bit");
+            Assert.Equal(new[] { "Bitkin", "Bitcoin" }, Rows(driver).Select(r => r[1]));
+        }
+
+        [Fact]
+        public void DepositShowsTheAddressesAndCopiesThem()
+        {
+            var user = Holder(CoinType.USDT, 30);
+            var driver = Open(user, "Deposit");
+            driver.WaitText("Coins will be deposited immediately after 12 network confirmations");
+            driver.WaitText("btk1q");
+            var bitkin = Address(user, CoinType.Bitkin, Network.Own);
+            driver.WaitText(bitkin);
+            Expect(driver, "Address copied!", () => driver.Tap("Address Copy"));
+            Assert.Equal(bitkin, Clipboard.Text);
+
+            driver.Pick("Bitkin", "USDT");
+            driver.WaitText("30.00000000");
+            driver.WaitText("after 20 network confirmations");
+            driver.WaitText("Send only BEP20 to this deposite address");
+            driver.WaitText(Address(user, CoinType.USDT, Network.BinanceSC));
+            lock (Store.Current)
+            {
+                Assert.Equal(4, Store.Current.Wallets.Count(w => w.UserId == user.Id && w.Coin == CoinType.USDT));
+            }
+            driver.Tap("TRC20");
+            var tron = Address(user, CoinType.USDT, Network.Tron);
+            Assert.StartsWith("T", tron);
+            driver.WaitText(tron);
+            Expect(driver, "Address copied!", () => driver.Tap(tron));
+            Assert.Equal(tron, Clipboard.Text);
+
+            driver.Tap("Show QR Code");
+            var popup = driver.WaitPage(p => p is ElvaTor.Views.Popups.Barcode, "the QR code");
+            Assert.Equal(tron, Host.Run(() => Host.Descendants(popup).OfType<ZXing.Net.Mobile.Forms.ZXingBarcodeImageView>().Single().BarcodeValue));
+            Clipboard.Text = "";
+            Expect(driver, "Copied!", () => driver.Tap(tron));
+            Assert.Equal(tron, Clipboard.Text);
+            driver.Tap("Close");
+            driver.WaitPage("Deposit");
+        }
+
+        [Fact]
+        public void WithdrawSendsToAnotherUserWhoSeesItReceived()
+        {
+            var sender = Holder(CoinType.USDT, 100);
+            var receiver = AccountTests.NewUser();
+            string address;
+            lock (Store.Current)
+            {
+                address = Store.Current.Wallet(receiver.Id, CoinType.USDT, Network.Ethereum).WalletAddress;
+            }
+            var driver = Open(sender, "Withdraw");
+            driver.WaitText("0.00000000 BTC");
+            driver.Type("Amount in currency", "6425");
+            driver.WaitText("0.10000000");
+            driver.WaitText("Withdraw fee: 0.0002 BTC");
+
+            driver.Pick("Select coin", "USDT");
+            driver.WaitText("100.00000000 USDT");
+            driver.Pick("Select network type", "ERC20");
+            driver.Type("Amount to withdraw", "50");
+            driver.WaitText("Withdraw fee: 1 USDT");
+            Host.Run(() =>
+            {
+                var qr = Host.Descendants(Host.CurrentPage).OfType<Image>().Single(i => (i.Source as FileImageSource)?.File == "qr.png");
+                qr.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(qr);
+            });
+            driver.Scan(address);
+            driver.WaitDialog("Scanned Barcode");
+            driver.Answer("OK");
+            driver.WaitText(address);
+            driver.Tap("WITHDRAW");
+            driver.WaitPage("Verify PIN");
+            AccountTests.EnterPin(driver);
+            driver.WaitDialog("Coins sent successfully");
+            driver.Answer("Ok");
+            AccountTests.WaitHome(driver);
+            Assert.Equal((49m, 50m), (Balance(sender, CoinType.USDT).Available, Balance(receiver, CoinType.USDT).Available));
+
+            driver = Open(receiver, "Transaction");
+            driver.WaitText("Received");
+            Assert.Equal(new[] { "Amount:", "50", "Received", "Txn Id:" }, Rows(driver).Single().Take(4));
+            Assert.Contains(address, Rows(driver).Single());
+        }
+
+        [Fact]
+        public void WithdrawChecksTheFieldsTheBalanceAndThePin()
+        {
+            var user = Holder(CoinType.USDT, 10);
+            var driver = Open(user, "Withdraw");
+            driver.WaitText("0.00000000 BTC");
+            driver.Pick("Select coin", "USDT");
+            driver.WaitText("10.00000000 USDT");
+            Expect(driver, "Kindly select the network type", () => driver.Tap("WITHDRAW"));
+            driver.Answer("Ok");
+            driver.Pick("Select network type", "BEP20");
+            Expect(driver, "Please fill all the details", () => driver.Tap("WITHDRAW"));
+            driver.Answer("Ok");
+
+            driver.Type("Amount to withdraw", "20");
+            driver.Type("Receiver's wallet address", "0x00000000000000000000000000000000000000aa");
+            driver.Tap("WITHDRAW");
+            driver.WaitPage("Verify PIN");
+            Expect(driver, "Unable to withdraw coins, please try again", () => AccountTests.EnterPin(driver));
+            driver.Answer("Ok");
+
+            driver.Type("Amount to withdraw", "5");
+            driver.Tap("WITHDRAW");
+            driver.WaitPage("Verify PIN");
+            Expect(driver, "Wrong PIN, you can try 2 times, after that your account will be logged out", () => AccountTests.EnterPin(driver, "9999"));
+            driver.Answer("Ok");
+            Expect(driver, "Unable to verify PIN, please try again", () => driver.Back());
+            driver.Answer("Ok");
+            Assert.Equal(10m, Balance(user, CoinType.USDT).Available);
+            lock (Store.Current)
+            {
+                Assert.DoesNotContain(Store.Current.Transactions, t => t.UserId == user.Id);
+            }
+        }
+
+        static string Address(User user, CoinType coin, Network network)
+        {
+            lock (Store.Current)
+            {
+                return Store.Current.Wallets.Single(w => w.UserId == user.Id && w.Coin == coin && w.Network == network).WalletAddress;
+            }
+        }
+
+        static List<List<string>> Rows(Driver driver)
+        {
+            return Host.Run(() => Host.Descendants(driver.CurrentPage).OfType<ViewCell>()
+                .Select(c => Host.Descendants(c).OfType<Label>().Select(l => l.Text).ToList()).ToList());
+        }
+    }
+}
