@@ -183,6 +183,7 @@ namespace ElvaTor.Tests
             var driver = Open(user, "Settings");
             driver.WaitPage("Settings");
             driver.WaitText("USD");
+            Assert.Equal(Locked(() => Store.Current.CurrencyRates.Keys.ToList()), Host.Run(() => Host.Descendants(Host.CurrentPage).OfType<Picker>().Single().Items.ToList()));
             driver.Toggle("Two Step Login");
             driver.Pick("Currency", "INR");
             driver.WaitFor(() => Locked(() => user.Settings["CURRENCY"] == "INR" && user.Settings["2STEPVERIFY"] == "1") ? "saved" : null, "the settings saved");

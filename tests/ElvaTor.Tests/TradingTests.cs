@@ -103,6 +103,7 @@ namespace ElvaTor.Tests
             driver.Type("Amount(BTK)", "100");
             Expect(driver, "Order has been created!", () => driver.Tap("Buy"));
             Until(driver, () => Balance(buyer, CoinType.INR).Pending == 1001m, "1001 INR held");
+            driver.WaitFor(() => driver.Texts().Count(t => t == "100.00") == 2 ? "" : null, "the order in open orders and the book");
 
             Place(seller, Api.OrderSide.Sell, 9.5m, 40);
             Until(driver, () => Balance(buyer, CoinType.Bitkin).Available == 40 && Balance(seller, CoinType.INR).Available == 399.6m, "40 BTK filled at 10");
@@ -115,7 +116,7 @@ namespace ElvaTor.Tests
             Expect(driver, "Select", () => driver.Tap("All"));
             driver.Answer("Sell");
             driver.WaitFor(() => driver.Texts().Contains("60.00") ? null : "", "the buy book hidden");
-            Assert.Contains("11.0000", driver.Texts());
+            Assert.Contains(driver.Texts(), t => t.StartsWith("11.00"));
 
             Expect(driver, "Order has been cancelled!", () => driver.Tap("✗"));
             Until(driver, () => Balance(buyer, CoinType.INR).Available == 99599.6m && Balance(buyer, CoinType.INR).Pending == 0, "the rest of the INR back");

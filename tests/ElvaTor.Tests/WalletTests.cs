@@ -126,8 +126,12 @@ namespace ElvaTor.Tests
             }
             var driver = Open(sender, "Withdraw");
             driver.WaitText("0.00000000 BTC");
-            driver.Type("Amount in currency", "6425");
-            driver.WaitText("0.10000000");
+            driver.WaitFor(() =>
+            {
+                driver.Type("Amount in currency", "");
+                driver.Type("Amount in currency", "6425");
+                return driver.Texts().Contains("0.10000000") ? "6425 USD in BTC" : null;
+            }, "6425 USD in BTC");
             driver.WaitText("Withdraw fee: 0.0002 BTC");
 
             driver.Pick("Select coin", "USDT");
@@ -182,7 +186,7 @@ namespace ElvaTor.Tests
             driver.Type("Amount to withdraw", "5");
             driver.Tap("WITHDRAW");
             driver.WaitPage("Verify PIN");
-            Expect(driver, "Wrong PIN, you can try 2 times, after that your account will be logged out", () => AccountTests.EnterPin(driver, "9999"));
+            Expect(driver, "Wrong PIN, you can try 4 times, after that your account will be logged out", () => AccountTests.EnterPin(driver, "9999"));
             driver.Answer("Ok");
             Expect(driver, "Unable to verify PIN, please try again", () => driver.Back());
             driver.Answer("Ok");

@@ -232,7 +232,7 @@ namespace ElvaTor.Views.Account.Referrals
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.Fill,
-                Text = Commission.ToString() + "%",
+                Text = Referral.Commission.ToString() + "%",
                 Placeholder = "Commission",
                 IsReadOnly = true,
             };
