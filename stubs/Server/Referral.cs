@@ -1,7 +1,6 @@
 // Stand-in for the exchange's referral service (orders API area "Referral"): a user's referral ids with their commission split and note, and the friends who signed up with them.
 using System.Security.Cryptography;
 using System.Text.Json;
-using System.Text.Json.Nodes;
 
 namespace ElvaTor.Server
 {

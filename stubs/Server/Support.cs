@@ -1,6 +1,5 @@
 // Stand-in for the exchange's support desk (orders API area "Support"): a user's chat with the exchange; the exchange's answers are seeded (seed.json "supportMessages"), its staff is not rebuilt.
 using System.Text.Json;
-using System.Text.Json.Nodes;
 
 namespace ElvaTor.Server
 {
@@ -41,7 +40,7 @@ namespace ElvaTor.Server
             {
                 GetSupportMessageOptions options = body["options"]?.Deserialize<GetSupportMessageOptions>(SupportOptions) ?? throw new ArgumentException("No options");
                 Store.Current.CheckToken(options.UserId, options.UserToken);
-                return Store.Current.SupportMessages.Where(m => m.UserId == options.UserId).OrderByDescending(m => m.CreatedOn)
+                return Store.Current.SupportMessages.Where(m => m.UserId == options.UserId).OrderBy(m => m.CreatedOn)
                     .Skip(options.PageNumber * options.PageSize).Take(options.PageSize).ToList();
             };
             Api.Handlers["Support/SendSupportMessage"] = (body, context) =>

@@ -68,10 +68,10 @@ namespace ElvaTor.Tests
             driver.WaitText("10%");
             driver.Tap("Save");
             driver.WaitPage("Referrals");
-            driver.WaitFor(() => driver.Texts().Count == 6 ? "" : null, "two referrals");
-            var ids = ReferralIds(user);
+            var ids = driver.WaitFor(() => ReferralIds(user) is var r && r.Count == 2 ? r : null, "the second referral");
             Assert.Equal(new[] { ("For Carol", 15f), (null, 10f) }, ids.Select(r => (r.Note, r.Commission)));
-            Assert.Equal(new[] { "15%", ids[0].Id, "For Carol", "10%", ids[1].Id }, driver.Texts().Take(5));
+            driver.WaitText(ids[1].Id);
+            Assert.Equal(new[] { "15%", ids[0].Id, "For Carol", "10%", ids[1].Id }, driver.Texts());
         }
 
         [Fact]
@@ -128,6 +128,11 @@ namespace ElvaTor.Tests
             Assert.StartsWith(rows[0].CreatedOn.ToString("dd MMM yyyy"), texts[1]);
         }
 
+        static List<string> Messages()
+        {
+            return Host.Run(() => Host.Descendants(Host.CurrentPage).OfType<ListView>().Single().TemplatedItems.Select(c => ((ElvaTor.OrdersApi.SupportMessage)c.BindingContext).Message).ToList());
+        }
+
         [Fact]
         public void SupportChatShowsTheConversationAndSendsMessages()
         {
@@ -152,7 +157,17 @@ namespace ElvaTor.Tests
                 var sent = Store.Current.SupportMessages.Where(m => m.UserId == user.Id).TakeLast(2).ToList();
                 Assert.Equal(new[] { "My deposit has not arrived", "It was sent an hour ago" }, sent.Select(m => m.Message));
                 Assert.All(sent, m => Assert.Equal(SupportMessageSide.User, m.MessageSide));
+                for (var i = 0; i < 30; i++)
+                {
+                    Store.Current.SupportMessages.Add(new SupportMessage { UserId = user.Id, Message = "Answer " + i, MessageSide = SupportMessageSide.Exchange, CreatedOn = DateTime.Now.AddMinutes(i + 1) });
+                }
             }
+            var shown = Messages().Concat(Enumerable.Range(0, 30).Select(i => "Answer " + i)).ToList();
+            driver.Back();
+            driver.Tap("Support");
+            driver.WaitFor(() => Messages().Count == shown.Count ? "" : null, "every message, page by page");
+            Assert.Equal(shown, Messages());
+            Assert.Equal(new[] { "How long does a bank withdrawal take?", "Bank withdrawals reach your account within 2 working days." }, shown.Take(2));
         }
 
         [Fact]

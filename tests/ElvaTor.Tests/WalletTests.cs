@@ -126,19 +126,13 @@ namespace ElvaTor.Tests
             }
             var driver = Open(sender, "Withdraw");
             driver.WaitText("0.00000000 BTC");
-            driver.WaitFor(() =>
-            {
-                driver.Type("Amount in currency", "");
-                driver.Type("Amount in currency", "6425");
-                return driver.Texts().Contains("0.10000000") ? "6425 USD in BTC" : null;
-            }, "6425 USD in BTC");
+            TypeUntil(driver, "Amount in currency", "6425", "0.10000000");
             driver.WaitText("Withdraw fee: 0.0002 BTC");
 
             driver.Pick("Select coin", "USDT");
             driver.WaitText("100.00000000 USDT");
             driver.Pick("Select network type", "ERC20");
-            driver.Type("Amount to withdraw", "50");
-            driver.WaitText("Withdraw fee: 1 USDT");
+            TypeUntil(driver, "Amount to withdraw", "50", "Withdraw fee: 1 USDT");
             Host.Run(() =>
             {
                 var qr = Host.Descendants(Host.CurrentPage).OfType<Image>().Single(i => (i.Source as FileImageSource)?.File == "qr.png");
@@ -158,7 +152,7 @@ namespace ElvaTor.Tests
 
             driver = Open(receiver, "Transaction");
             driver.WaitText("Received");
-            Assert.Equal(new[] { "Amount:", "50", "Received", "Txn Id:" }, Rows(driver).Single().Take(4));
+            Assert.Equal(new[] { "Amount:", "50.0", "Received", "Txn Id:" }, Rows(driver).Single().Take(4));
             Assert.Contains(address, Rows(driver).Single());
         }
 
@@ -190,11 +184,105 @@ namespace ElvaTor.Tests
             driver.Answer("Ok");
             Expect(driver, "Unable to verify PIN, please try again", () => driver.Back());
             driver.Answer("Ok");
+            driver.Tap("WITHDRAW");
+            driver.WaitPage("Verify PIN");
             Assert.Equal(10m, Balance(user, CoinType.USDT).Available);
             lock (Store.Current)
             {
                 Assert.DoesNotContain(Store.Current.Transactions, t => t.UserId == user.Id);
             }
+        }
+
+        [Fact]
+        public void TransactionsArePagedAndFilteredByCoinAndType()
+        {
+            var user = AccountTests.NewUser();
+            var driver = Open(user, "Transaction");
+            driver.WaitText("No Transactions yet");
+            lock (Store.Current)
+            {
+                for (var i = 0; i < 22; i++)
+                {
+                    Store.Current.Record(user.Id, WalletTransactionType.Received, CoinType.Bitcoin, 0.01m, "bc1qpaged");
+                }
+                Store.Current.Record(user.Id, WalletTransactionType.Received, CoinType.USDT, 3, "0xdeposit");
+                Store.Current.Record(user.Id, WalletTransactionType.Sent, CoinType.USDT, 7, "0xwithdraw");
+            }
+            driver.Back();
+            AccountTests.WaitHome(driver);
+            driver.Tap("Transaction");
+            driver.WaitFor(() => Rows(driver).Count == 24 ? "" : null, "24 transactions on two pages");
+            Assert.Equal(new[] { "Amount:", "7", "Sent" }, Rows(driver)[0].Take(3));
+
+            driver.Pick("Coin Types", "USDT");
+            driver.WaitFor(() => Rows(driver).Count == 2 ? "" : null, "the USDT transactions");
+            driver.Pick("Transaction Types", "Withdraw");
+            driver.WaitFor(() => Rows(driver).Count == 1 ? "" : null, "the USDT withdrawal");
+            Assert.Contains("0xwithdraw", Rows(driver)[0]);
+            driver.Pick("Transaction Types", "Deposit");
+            driver.WaitFor(() => Rows(driver).Count == 1 && Rows(driver)[0].Contains("0xdeposit") ? "" : null, "the USDT deposit");
+        }
+
+        [Fact]
+        public void BankTransferHoldsTheAmountUntilCancelled()
+        {
+            var user = Holder(CoinType.INR, 5000);
+            var driver = Open(user, "Bank Transfer");
+            driver.WaitText("Approved");
+            driver.WaitText("5000");
+            TypeUntil(driver, "Amount to transfer", "1000", "990 INR");
+            driver.WaitText("10 INR");
+            Expect(driver, "Withdraw request has been initiated, it may take upto 2 hrs for completion.", () => driver.Tap("Transfer"));
+            Assert.Equal((4000m, 1000m), (Balance(user, CoinType.INR).Available, Balance(user, CoinType.INR).Pending));
+
+            driver.Tap("Bank Withdrawals");
+            driver.WaitPage("Bank Withdrawals");
+            driver.WaitText("Pending");
+            Expect(driver, "Your withdrawal request has been cancelled", () => driver.Tap("Pending"));
+            Assert.Equal((5000m, 0m), (Balance(user, CoinType.INR).Available, Balance(user, CoinType.INR).Pending));
+            driver.Back();
+            driver.Tap("Bank Withdrawals");
+            driver.WaitText("Cancelled");
+        }
+
+        [Fact]
+        public void BankTransferChecksDetailsAmountBalanceAndContacts()
+        {
+            var pending = Holder(CoinType.INR, 500);
+            lock (Store.Current)
+            {
+                pending.BankDetails.Status = default;
+            }
+            var driver = Open(pending, "Bank Transfer");
+            driver.WaitText("Pending");
+            Expect(driver, "Your bank details must be approved", () => driver.Tap("Transfer"));
+            driver.Answer("Ok");
+
+            var unverified = Holder(CoinType.INR, 500, verified: false);
+            driver = Open(unverified, "Bank Transfer");
+            driver.WaitText("Approved");
+            Expect(driver, "Enter amount to withdraw", () => driver.Tap("Transfer"));
+            TypeUntil(driver, "Amount to transfer", "5", "-5 INR");
+            Expect(driver, "Enter valid amount to withdraw", () => driver.Tap("Transfer"));
+            driver.Type("Amount to transfer", "1000");
+            Expect(driver, "Balance is low to process the request", () => driver.Tap("Transfer"));
+            driver.Type("Amount to transfer", "400");
+            Expect(driver, "Kindly verify your contacts before placing a withdrawal request", () => driver.Tap("Transfer"));
+            Assert.Equal(500m, Balance(unverified, CoinType.INR).Available);
+            lock (Store.Current)
+            {
+                Assert.DoesNotContain(Store.Current.WithdrawalRequests, r => r.UserId == pending.Id || r.UserId == unverified.Id);
+            }
+        }
+
+        static void TypeUntil(Driver driver, string placeholder, string text, string shown)
+        {
+            driver.WaitFor(() =>
+            {
+                driver.Type(placeholder, "");
+                driver.Type(placeholder, text);
+                return driver.Texts().Contains(shown) ? shown : null;
+            }, "\"" + shown + "\"");
         }
 
         static string Address(User user, CoinType coin, Network network)
