@@ -8,9 +8,9 @@ namespace ElvaTor.Tests
 {
     public class WalletTests
     {
-        static User Holder(CoinType coin, decimal amount, bool verified = true, bool kyc = true)
+        static User Holder(CoinType coin, decimal amount, bool verified = true)
         {
-            var user = AccountTests.NewUser(verified, kyc);
+            var user = AccountTests.NewUser(verified);
             lock (Store.Current)
             {
                 Store.Current.Balance(user.Id, coin).Available = amount;
@@ -42,11 +42,6 @@ namespace ElvaTor.Tests
                 var balance = Store.Current.Balance(user.Id, coin);
                 return new Balance { Available = balance.Available, Pending = balance.Pending };
             }
-        }
-
-        static void Until(Driver driver, Func<bool> condition, string what)
-        {
-            driver.WaitFor(() => { lock (Store.Current) return condition() ? what : null; }, what);
         }
 
         static Dialog Expect(Driver driver, string text, Action action)
@@ -133,11 +128,7 @@ namespace ElvaTor.Tests
             driver.WaitText("100.00000000 USDT");
             driver.Pick("Select network type", "ERC20");
             TypeUntil(driver, "Amount to withdraw", "50", "Withdraw fee: 1 USDT");
-            Host.Run(() =>
-            {
-                var qr = Host.Descendants(Host.CurrentPage).OfType<Image>().Single(i => (i.Source as FileImageSource)?.File == "qr.png");
-                qr.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(qr);
-            });
+            driver.Tap("qr.png");
             driver.Scan(address);
             driver.WaitDialog("Scanned Barcode");
             driver.Answer("OK");

@@ -606,6 +606,7 @@ namespace ElvaTor.Views.Wallet
                 }
                 else
                 {
+                    IsBusy = false;
                     await DisplayAlert("Oops!", "Unable to verify PIN, please try again", "Ok");
                     return;
                 }
