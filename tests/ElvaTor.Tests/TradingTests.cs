@@ -165,7 +165,7 @@ namespace ElvaTor.Tests
         }
 
         [Fact]
-        public void CrossingOrdersMatchAtTheRestingPrice()
+        public async Task CrossingOrdersMatchAtTheRestingPrice()
         {
             FreshMarket();
             var buyer = Trader(1000, 0);
@@ -184,15 +184,15 @@ namespace ElvaTor.Tests
             Assert.Equal((859.86m, 40.04m), (Balance(buyer, CoinType.INR).Available, Balance(buyer, CoinType.INR).Pending));
 
             var token = Token(buyer);
-            Assert.True(Exchange().CancelOrderAsync(buyer.Id, second, token).Result);
-            Assert.False(Exchange().CancelOrderAsync(buyer.Id, second, token).Result);
+            Assert.True(await Exchange().CancelOrderAsync(buyer.Id, second, token));
+            Assert.False(await Exchange().CancelOrderAsync(buyer.Id, second, token));
             Assert.Equal((899.9m, 0m, OrderStatus.Cancelled), (Balance(buyer, CoinType.INR).Available, Balance(buyer, CoinType.INR).Pending, Stored(second).Status));
 
             Assert.Equal("", Place(seller, Api.OrderSide.Sell, 10, 1, Api.OrderType.Market));
             Assert.Equal("", Place(buyer, Api.OrderSide.Buy, 10, 1000));
             Assert.Equal("", Place(seller, Api.OrderSide.Sell, 10, 1, target: Api.CoinType.Bitkin, reference: Api.CoinType.Bitcoin));
-            Assert.Equal(990m, Exchange().GetUserSellOrderLimitAsync(seller.Id, Token(seller)).Result);
-            Assert.ThrowsAny<HttpRequestException>(() => Exchange().CancelOrderAsync(buyer.Id, second, "expired").GetAwaiter().GetResult());
+            Assert.Equal(990m, await Exchange().GetUserSellOrderLimitAsync(seller.Id, Token(seller)));
+            await Assert.ThrowsAnyAsync<HttpRequestException>(() => Exchange().CancelOrderAsync(buyer.Id, second, "expired"));
         }
 
         static void TapChart(Driver driver)
