@@ -1,6 +1,5 @@
 // Stand-in for the exchange's referral service (orders API area "Referral"): a user's referral ids with their commission split and note, and the friends who signed up with them.
 using System.Security.Cryptography;
-using System.Text.Json;
 
 namespace ElvaTor.Server
 {
@@ -24,15 +23,13 @@ namespace ElvaTor.Server
 
     public static partial class ServerHost
     {
-        static readonly JsonSerializerOptions ReferralOptions = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
-
         static partial void MapReferral(WebApplication app)
         {
             Api.Handlers["Referral/CreateReferralLink"] = (body, context) =>
             {
                 string userId = (string)body["userId"];
                 Store.Current.CheckToken(userId, (string)body["token"]);
-                ReferralId referral = body["referral"]?.Deserialize<ReferralId>(ReferralOptions) ?? throw new ArgumentException("No referral");
+                ReferralId referral = Read<ReferralId>(body, "referral") ?? throw new ArgumentException("No referral");
                 if (!string.IsNullOrEmpty(referral.Id))
                 {
                     ReferralId saved = Store.Current.ReferralIdsOf(userId).FirstOrDefault(r => r.Id == referral.Id) ?? throw new ArgumentException("Unknown referral id");

@@ -32,20 +32,18 @@ namespace ElvaTor.Server
 
     public static partial class ServerHost
     {
-        static readonly JsonSerializerOptions SupportOptions = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
-
         static partial void MapSupport(WebApplication app)
         {
             Api.Handlers["Support/GetSupportMessages"] = (body, context) =>
             {
-                GetSupportMessageOptions options = body["options"]?.Deserialize<GetSupportMessageOptions>(SupportOptions) ?? throw new ArgumentException("No options");
+                GetSupportMessageOptions options = Read<GetSupportMessageOptions>(body, "options") ?? throw new ArgumentException("No options");
                 Store.Current.CheckToken(options.UserId, options.UserToken);
                 return Store.Current.SupportMessages.Where(m => m.UserId == options.UserId).OrderBy(m => m.CreatedOn)
                     .Skip(options.PageNumber * options.PageSize).Take(options.PageSize).ToList();
             };
             Api.Handlers["Support/SendSupportMessage"] = (body, context) =>
             {
-                SupportMessage message = body["message"]?.Deserialize<SupportMessage>(SupportOptions) ?? throw new ArgumentException("No message");
+                SupportMessage message = Read<SupportMessage>(body, "message") ?? throw new ArgumentException("No message");
                 Store.Current.CheckToken(message.UserId, (string)body["token"]);
                 if (string.IsNullOrWhiteSpace(message.Message) || message.Message.Length > 2000)
                     return false;

@@ -1,6 +1,5 @@
 // Stand-in for the exchange's wallet service (orders API area "Wallets", and the fiat coins and confirmations of "Coins"): balances, deposit addresses, coin sends, transactions and bank withdrawal requests.
 using System.Security.Cryptography;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
 using ElvaTor.Services;
@@ -115,8 +114,6 @@ namespace ElvaTor.Server
 
     public static partial class ServerHost
     {
-        static readonly JsonSerializerOptions WalletOptions = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
-
         static User WalletUser(JsonNode body)
         {
             return Store.Current.CheckToken((string)body["userId"], (string)body["token"]);
@@ -182,7 +179,7 @@ namespace ElvaTor.Server
             Api.Handlers["Wallets/GetWalletTransactions"] = (body, context) =>
             {
                 User user = WalletUser(body);
-                GetTransactionOptions options = body["options"].Deserialize<GetTransactionOptions>(WalletOptions);
+                GetTransactionOptions options = Read<GetTransactionOptions>(body, "options");
                 return Store.Current.Transactions
                     .Where(t => t.UserId == user.Id && (!options.ApplyTypeOfCoin || t.TypeOfCoin == options.TypeOfCoin) && (!options.ApplyTransactionType || t.TransactionType == options.TransactionType))
                     .OrderByDescending(t => t.TransactionTime).Skip(options.PageNumber * options.PageSize).Take(options.PageSize).ToList();
@@ -190,7 +187,7 @@ namespace ElvaTor.Server
             Api.Handlers["Wallets/CreatewithdrawalRequest"] = (body, context) =>
             {
                 User user = WalletUser(body);
-                WithdrawalRequest request = body["request"].Deserialize<WithdrawalRequest>(WalletOptions);
+                WithdrawalRequest request = Read<WithdrawalRequest>(body, "request");
                 CryptoCoin coin = Store.Current.Coin(request.CoinType);
                 if (request.UserId != user.Id || coin == null || !coin.Fiat || request.Amount <= 0 || user.BankDetails?.Status != BankStatus.Accepted)
                     return false;
@@ -206,7 +203,7 @@ namespace ElvaTor.Server
             Api.Handlers["Wallets/CancelWithdrawalRequest"] = (body, context) =>
             {
                 User user = WalletUser(body);
-                string id = body["request"].Deserialize<WithdrawalRequest>(WalletOptions).Id;
+                string id = Read<WithdrawalRequest>(body, "request").Id;
                 WithdrawalRequest request = Store.Current.WithdrawalRequests.FirstOrDefault(r => r.Id == id && r.UserId == user.Id && r.State == WithdrawalState.Pending);
                 if (request == null)
                     return false;

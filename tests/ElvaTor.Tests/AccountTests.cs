@@ -76,6 +76,13 @@ namespace ElvaTor.Tests
             driver.Answer("Ok");
         }
 
+        public static Dialog Expect(Driver driver, string text, Action action)
+        {
+            var seen = Host.Log.Count;
+            action();
+            return driver.WaitFor(() => Host.Log.Skip(seen).FirstOrDefault(d => d.Message == text || d.Title == text), "\"" + text + "\"");
+        }
+
         [Fact]
         public void SignUpCreatesTheAccountAndFillsLogin()
         {

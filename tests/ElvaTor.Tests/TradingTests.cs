@@ -4,6 +4,7 @@ using ElvaTor.Phone;
 using ElvaTor.Server;
 using Xamarin.Forms;
 using Xunit;
+using static ElvaTor.Tests.AccountTests;
 using Api = ElvaTor.OrdersApi;
 
 namespace ElvaTor.Tests
@@ -65,13 +66,6 @@ namespace ElvaTor.Tests
             {
                 return Store.Current.Orders.Single(o => o.OrderId == orderId);
             }
-        }
-
-        static Dialog Expect(Driver driver, string text, Action action)
-        {
-            var seen = Host.Log.Count;
-            action();
-            return driver.WaitFor(() => Host.Log.Skip(seen).FirstOrDefault(d => d.Message == text || d.Title == text), "\"" + text + "\"");
         }
 
         static void Until(Driver driver, Func<bool> condition, string what)

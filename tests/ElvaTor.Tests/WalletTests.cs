@@ -3,6 +3,7 @@ using ElvaTor.Phone;
 using ElvaTor.Server;
 using Xamarin.Forms;
 using Xunit;
+using static ElvaTor.Tests.AccountTests;
 
 namespace ElvaTor.Tests
 {
@@ -42,13 +43,6 @@ namespace ElvaTor.Tests
                 var balance = Store.Current.Balance(user.Id, coin);
                 return new Balance { Available = balance.Available, Pending = balance.Pending };
             }
-        }
-
-        static Dialog Expect(Driver driver, string text, Action action)
-        {
-            var seen = Host.Log.Count;
-            action();
-            return driver.WaitFor(() => Host.Log.Skip(seen).FirstOrDefault(d => d.Message == text || d.Title == text), "\"" + text + "\"");
         }
 
         static ClipboardManager Clipboard => (ClipboardManager)Android.App.Application.Context.GetSystemService(Context.ClipboardService);
