@@ -1,3 +1,4 @@
+using System.Reflection;
 using Android.Content;
 using ElvaTor.Phone;
 using ElvaTor.Server;
@@ -61,7 +62,7 @@ namespace ElvaTor.Tests
             Assert.Equal(new[] { "Bitkin", "Bitcoin", "USDT", "INR" }, Rows(driver).Select(r => r[1]));
             Assert.Equal(new[] { "Coin", "Bitcoin", "0.25000000", "Total Balance", "Available balance", "0.00000000", "Pending balance", "0.25000000" }, Rows(driver)[1]);
 
-            Host.Run(() => Host.Descendants(driver.CurrentPage).OfType<SearchBar>().Single().Text = "bit");
+            driver.Type("", "bit");
             Assert.Equal(new[] { "Bitkin", "Bitcoin" }, Rows(driver).Select(r => r[1]));
         }
 
@@ -217,6 +218,8 @@ namespace ElvaTor.Tests
             driver.WaitText("5000");
             TypeUntil(driver, "Amount to transfer", "1000", "990 INR");
             driver.WaitText("10 INR");
+            // the page asks whether the contacts are verified as it opens; until the answer is in, Transfer refuses
+            driver.WaitFor(() => Host.Run(() => (bool)driver.CurrentPage.GetType().GetField("IsUserContactVerified", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(driver.CurrentPage)) ? "" : null, "the contacts checked");
             Expect(driver, "Withdraw request has been initiated, it may take upto 2 hrs for completion.", () => driver.Tap("Transfer"));
             Assert.Equal((4000m, 1000m), (Balance(user, CoinType.INR).Available, Balance(user, CoinType.INR).Pending));
 
@@ -225,9 +228,8 @@ namespace ElvaTor.Tests
             driver.WaitText("Pending");
             Expect(driver, "Your withdrawal request has been cancelled", () => driver.Tap("Pending"));
             Assert.Equal((5000m, 0m), (Balance(user, CoinType.INR).Available, Balance(user, CoinType.INR).Pending));
-            driver.Back();
-            driver.Tap("Bank Withdrawals");
             driver.WaitText("Cancelled");
+            Assert.NotEqual("-", Rows(driver).Single().Last());
         }
 
         [Fact]

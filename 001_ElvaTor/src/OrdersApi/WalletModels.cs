@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 
 namespace ElvaTor.OrdersApi
 {
@@ -69,14 +70,19 @@ namespace ElvaTor.OrdersApi
         public CoinType TypeOfCoin { get; set; }
     }
 
-    public class WithdrawalRequest
+    public class WithdrawalRequest : INotifyPropertyChanged
     {
+        WithdrawalState state;
+        DateTime? closedAt;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
         public string Id { get; set; }
         public string UserId { get; set; }
         public CoinType CoinType { get; set; }
         public decimal Amount { get; set; }
-        public WithdrawalState State { get; set; }
+        public WithdrawalState State { get => state; set { state = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(State))); } }
         public DateTime CreatedOn { get; set; }
-        public DateTime? ClosedAt { get; set; }
+        public DateTime? ClosedAt { get => closedAt; set { closedAt = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ClosedAt))); } }
     }
 }
