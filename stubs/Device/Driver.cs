@@ -20,6 +20,9 @@ namespace ElvaTor.Phone
 
         public static Driver Launch()
         {
+            // A phone always has a locale, whatever the machine runs with: this one's is en-US.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
+            CultureInfo.CurrentCulture.ClearCachedData();
             Host.Start();
             Host.Run(() =>
             {
@@ -190,12 +193,21 @@ namespace ElvaTor.Phone
             Host.Run(() => action(element));
         }
 
+        // "<text> @ <row text>" looks only inside the list row that shows the row text; an empty text finds a field without a placeholder.
         static Element Find(string text, Func<Element, bool> preferred)
         {
             var root = (Element)Host.Popups.LastOrDefault() ?? Application.Current.MainPage.Navigation.ModalStack.LastOrDefault() ?? Application.Current.MainPage;
-            return Shown(Host.CurrentPage).Concat(Shown(root))
+            var shown = Shown(Host.CurrentPage).Concat(Shown(root));
+            var at = text.Split(new[] { " @ " }, 2, StringSplitOptions.None);
+            if (at.Length > 1)
+            {
+                var row = shown.OfType<Cell>().FirstOrDefault(c => Shown(c).SelectMany(TextsOf).Any(t => t.Contains(at[1])));
+                shown = row == null ? Enumerable.Empty<Element>() : Shown(row);
+                text = at[0];
+            }
+            return shown
                 .Select(e => (e, texts: TextsOf(e).Select(t => t.Trim()).ToList()))
-                .Where(c => c.texts.Any(t => t.Contains(text)))
+                .Where(c => text.Length == 0 ? c.e is InputView input && string.IsNullOrEmpty(input.Placeholder) : c.texts.Any(t => t.Contains(text)))
                 .OrderBy(c => c.texts.Contains(text) ? 0 : 1)
                 .ThenBy(c => preferred(c.e) ? 0 : 1)
                 .Select(c => c.e)

@@ -7,7 +7,7 @@ namespace ElvaTor.Phone
 {
     public static class Program
     {
-        const string Help = "commands: tap <text> | type <placeholder>=<text> | pick <picker title or current item>=<item> | toggle <label> | answer <button> | scan <text> | back | show | quit";
+        const string Help = "commands: tap <text> | type <placeholder>=<text> | type =<text> (field without placeholder) | <command> <text> @ <row text> (inside that list row) | pick <picker title or current item>=<item> | toggle <label> | answer <button> | scan <text> | back | show | quit";
 
         public static async Task Main()
         {

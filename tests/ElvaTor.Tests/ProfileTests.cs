@@ -17,17 +17,6 @@ namespace ElvaTor.Tests
             return driver;
         }
 
-        static void TapInRow(Driver driver, string row, string image)
-        {
-            driver.WaitText(row);
-            Host.Run(() =>
-            {
-                var cell = Host.Descendants(Host.CurrentPage).OfType<ViewCell>().First(c => Host.Descendants(c).OfType<Label>().Any(l => l.Text == row));
-                var target = Host.Descendants(cell).OfType<Image>().First(i => (i.Source as FileImageSource)?.File == image);
-                target.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(target);
-            });
-        }
-
         static T Locked<T>(Func<T> read)
         {
             lock (Store.Current)
@@ -63,7 +52,7 @@ namespace ElvaTor.Tests
             driver.Type("Contact", "7700900123");
             driver.Tap("Save");
             driver.WaitPage("Contacts");
-            TapInRow(driver, "+44 7700900123", "edit.png");
+            driver.Tap("edit.png @ +44 7700900123");
             driver.WaitPage("Edit Contact");
             driver.Type("Contact", "7700900456");
             driver.Tap("Save");
@@ -71,7 +60,7 @@ namespace ElvaTor.Tests
             driver.WaitText("+44 7700900456");
             Assert.Equal(("+44", false), Locked(() => (user.Contact("7700900456").DiallingCode, user.Contact("7700900456").Verified)));
 
-            TapInRow(driver, "+44 7700900456", "trash.png");
+            driver.Tap("trash.png @ +44 7700900456");
             driver.WaitDialog("Are you sure?");
             driver.Answer("Yes");
             driver.WaitFor(() => driver.Texts().Contains("+44 7700900456") ? null : "gone", "the row to go");

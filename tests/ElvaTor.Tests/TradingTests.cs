@@ -244,7 +244,7 @@ namespace ElvaTor.Tests
             driver.WaitPage(p => p is ElvaTor.Views.Home.Markets, "markets");
             driver.WaitText("Bitcoin (BTC)");
             Assert.Equal(new[] { "Bitkin (BTK)", "Bitcoin (BTC)" }, driver.Texts().Where(t => t.Contains('(')));
-            Host.Run(() => Host.Descendants(Host.CurrentPage).OfType<SearchBar>().Single().Text = "bitc");
+            driver.Type("", "bitc");
             driver.WaitFor(() => driver.Texts().Contains("Bitkin (BTK)") ? null : "", "Bitkin filtered out");
             Assert.Contains("Bitcoin (BTC)", driver.Texts());
             driver.Back();

@@ -108,6 +108,7 @@ namespace ElvaTor.Tests
         public void WithdrawSendsToAnotherUserWhoSeesItReceived()
         {
             var sender = Holder(CoinType.USDT, 100);
+            sender.Settings.Remove("CURRENCY"); // as a user signed up through the app: the phone's region gives the currency
             var receiver = AccountTests.NewUser();
             string address;
             lock (Store.Current)
