@@ -257,6 +257,9 @@ namespace ElvaTor.Phone
                 case Page tab when tab.Parent is TabbedPage:
                     texts = new[] { tab.Title };
                     break;
+                case WebView web:
+                    texts = web.Text?.Split('\n');
+                    break;
                 case SfNumericUpDown numeric:
                     texts = new[] { numeric.Watermark, numeric.Value?.ToString() };
                     break;
@@ -286,6 +289,11 @@ namespace ElvaTor.Phone
                 if (e is Cell cell && cell.Parent is ListView)
                 {
                     lines.Add("  row: " + string.Join(" | ", Shown(cell).SelectMany(TextsOf)));
+                }
+                else if (e is WebView web)
+                {
+                    lines.Add("  webview: " + (web.Source as UrlWebViewSource)?.Url);
+                    lines.AddRange(texts.Select(t => "    " + t));
                 }
                 else if (texts.Count > 0 && !Ancestors(e).Any(a => a is Cell))
                 {

@@ -1,5 +1,4 @@
 // Stand-in for the exchange's servers: one ASP.NET Core program on loopback answering the Account service, the orders API, the coin-rate hub, the chart page and Binance's market data.
-using System.Net;
 
 namespace ElvaTor.Server
 {
@@ -32,7 +31,6 @@ namespace ElvaTor.Server
             WebApplication app = builder.Build();
             app.MapPost("/Account.svc", AccountService.Handle);
             app.MapPost("/api/{area}/{method}", Api.Handle);
-            app.MapGet("/home/ChartDetails", (HttpRequest request) => Results.Content("<html><body><h1>" + WebUtility.HtmlEncode(request.Query["curr"]) + "</h1></body></html>", "text/html"));
             MapTrade(app);
             MapHub(app);
             MapWallet(app);

@@ -1,4 +1,4 @@
-// Stand-in for the exchange's orders API, areas "Coins" and "Exchange": coins, pairs, rates, commissions and orders from the store.
+// Stand-in for the exchange's orders API, areas "Coins" and "Exchange": coins, pairs, rates, commissions and orders from the store; and its chart page.
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.SignalR;
@@ -84,18 +84,39 @@ namespace ElvaTor.Server
                 _ = CoinRates.Clients.Group(CoinRateHub.Group(target, reference)).SendAsync(message.Method, message.Arg);
         }
 
+        // "BTK_INR": the pair's two coins by their abbreviations.
+        static (CryptoCoin Target, CryptoCoin Reference) PairOf(string symbol)
+        {
+            string[] coins = (symbol ?? "").Split('_');
+            return (Store.Current.Coins.FirstOrDefault(c => c.CoinAbbreviation == coins[0]), Store.Current.Coins.FirstOrDefault(c => coins.Length == 2 && c.CoinAbbreviation == coins[1]));
+        }
+
+        // The chart page: the pair's rate at each change of its coins' rates, oldest first, as plain HTML.
+        static IResult ChartDetails(HttpRequest request)
+        {
+            Store store = Store.Current;
+            lock (store)
+            {
+                (CryptoCoin target, CryptoCoin reference) = PairOf(request.Query["curr"]);
+                if (target == null || reference == null)
+                    return Results.NotFound();
+                var rows = store.RateHistory.Where(r => r.Coin == target.CoinType || r.Coin == reference.CoinType).Select(r => r.Time).OrderBy(t => t)
+                    .Select(t => "<tr><td>" + t.ToString("yyyy-MM-dd HH:mm:ss") + "</td><td>" + Number(Math.Round(store.PairRate(target.CoinType, reference.CoinType, t), 8)) + "</td></tr>").Distinct();
+                return Results.Content("<html><body><h1>" + target.CoinAbbreviation + "/" + reference.CoinAbbreviation + "</h1><table><tr><th>Time</th><th>Rate</th></tr>" + string.Concat(rows) + "</table></body></html>", "text/html");
+            }
+        }
+
         static partial void MapTrade(WebApplication app)
         {
             Store store = Store.Current;
+            app.MapGet("/home/ChartDetails", ChartDetails);
             Api.Handlers["Coins/GetCryptoCoins"] = (body, context) => store.Coins.Where(c => !c.Fiat).ToList();
             Api.Handlers["Coins/GetCurrencyRates"] = (body, context) => store.CurrencyRates.Select(r => new { Currency = r.Key, Rate = r.Value }).ToList();
             Api.Handlers["Coins/GetCoinRate"] = (body, context) => store.UsdRate(Read<CoinType>(body, "coinType"), DateTime.Now);
             Api.Handlers["Coins/GetOHLCCoinRates"] = (body, context) =>
             {
                 GetCoinRatesOptions options = Read<GetCoinRatesOptions>(body, "options");
-                string[] symbol = (options.Symbol ?? "").Split('_');
-                CryptoCoin target = store.Coins.FirstOrDefault(c => c.CoinAbbreviation == symbol[0]);
-                CryptoCoin reference = store.Coins.FirstOrDefault(c => symbol.Length == 2 && c.CoinAbbreviation == symbol[1]);
+                (CryptoCoin target, CryptoCoin reference) = PairOf(options.Symbol);
                 DateTime from = options.FromTime, to = options.ToTime;
                 if (target == null || reference == null)
                     return new List<object>();

@@ -201,6 +201,7 @@ namespace ElvaTor.Server
             order.Fees = 0;
             order.Locked = locked;
             Orders.Add(order);
+            decimal paid = 0;
             foreach (CoinOrder resting in Crossing(order).ToList())
             {
                 decimal quantity = Math.Min(order.Coins, resting.Coins);
@@ -209,9 +210,12 @@ namespace ElvaTor.Server
                 if (quantity <= 0 || order.Status != OrderStatus.Open)
                     break;
                 Fill(buy ? order : resting, buy ? resting : order, resting.Price, quantity);
+                paid += quantity * resting.Price;
                 messages.Add(("addCompletedOrder", new CoinOrder { OrderId = resting.OrderId, UserId = resting.UserId, OrderSide = resting.OrderSide, Price = resting.Price, Coins = quantity, TargetCurrency = order.TargetCurrency, ReferenceCurrency = order.ReferenceCurrency }));
                 messages.Add(("updateNewCoinRate", RateHistory.Last()));
             }
+            if (order.OrderType == OrderType.Market && order.FilledCoins > 0)
+                order.Price = Math.Round(paid / order.FilledCoins, 8); // what a market order filled at, on average
             if (order.Status == OrderStatus.Open && order.OrderType == OrderType.Market)
                 Release(order, OrderStatus.Cancelled);
             if (order.Status == OrderStatus.Open)

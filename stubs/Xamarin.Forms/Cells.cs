@@ -149,12 +149,20 @@ namespace Xamarin.Forms
 
         void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (e.Action == NotifyCollectionChangedAction.Add && e.NewStartingIndex >= 0)
+            if (!Host.IsUiThread)
+            {
+                // Xamarin.Forms takes a bound collection's changes on the main thread, whichever thread makes them.
+                Host.Run(() => OnCollectionChanged(sender, e));
+                return;
+            }
+            // A change is applied row by row while the rows are in step with the collection; else the rows are read again, as Android's adapter does.
+            var count = (sender as ICollection)?.Count;
+            if (e.Action == NotifyCollectionChangedAction.Add && e.NewStartingIndex >= 0 && e.NewStartingIndex <= cells.Count && cells.Count + e.NewItems.Count == count)
             {
                 for (var i = 0; i < e.NewItems.Count; i++)
                     Insert(e.NewStartingIndex + i, e.NewItems[i]);
             }
-            else if (e.Action == NotifyCollectionChangedAction.Remove && e.OldStartingIndex >= 0)
+            else if (e.Action == NotifyCollectionChangedAction.Remove && e.OldStartingIndex >= 0 && e.OldStartingIndex + e.OldItems.Count <= cells.Count && cells.Count - e.OldItems.Count == count)
             {
                 for (var i = 0; i < e.OldItems.Count; i++)
                 {

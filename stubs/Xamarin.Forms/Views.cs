@@ -5,6 +5,10 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Windows.Input;
 
 namespace Xamarin.Forms
@@ -374,7 +378,11 @@ namespace Xamarin.Forms
 
     public class WebView : View
     {
+        static readonly HttpClient Http = new HttpClient();
         WebViewSource loaded;
+
+        // What the loaded page shows: its text, a line a block, without the markup.
+        public string Text { get; private set; }
 
         public event EventHandler<WebNavigatingEventArgs> Navigating;
         public event EventHandler<WebNavigatedEventArgs> Navigated;
@@ -396,8 +404,42 @@ namespace Xamarin.Forms
             var url = (source as UrlWebViewSource)?.Url;
             var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, source, url);
             Navigating?.Invoke(this, navigating);
-            if (!navigating.Cancel)
-                Device.BeginInvokeOnMainThread(() => Navigated?.Invoke(this, new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, WebNavigationResult.Success)));
+            if (navigating.Cancel)
+                return;
+            Task.Run(async () =>
+            {
+                var result = WebNavigationResult.Failure;
+                string text = null;
+                try
+                {
+                    using (var response = await Http.GetAsync(url))
+                    {
+                        result = response.IsSuccessStatusCode ? WebNavigationResult.Success : WebNavigationResult.Failure;
+                        text = PlainText(await response.Content.ReadAsStringAsync());
+                    }
+                }
+                catch (TaskCanceledException)
+                {
+                    result = WebNavigationResult.Timeout;
+                }
+                catch (Exception)
+                {
+                }
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Text = text;
+                    Navigated?.Invoke(this, new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, result));
+                    if (Page.Of(this) is Page page && page.HasAppeared)
+                        Host.OnPageShown(page);
+                });
+            });
+        }
+
+        static string PlainText(string html)
+        {
+            var blocks = Regex.Replace(html, @"<br\s*/?>|</(p|div|h\d|tr|li|title)>", "\n", RegexOptions.IgnoreCase);
+            var text = WebUtility.HtmlDecode(Regex.Replace(blocks, "<[^>]*>", " "));
+            return string.Join("\n", text.Split('\n').Select(line => Regex.Replace(line, @"\s+", " ").Trim()).Where(line => line.Length > 0));
         }
     }
 }

@@ -156,6 +156,10 @@ namespace ElvaTor.Tests
             Expect(driver, "Order has been created!", () => driver.Tap("Buy"));
             Until(driver, () => Balance(buyer, CoinType.Bitkin).Available == 20 && Balance(buyer, CoinType.INR).Available == 9799.8m, "20 BTK bought at 10");
             Assert.Equal(30, Stored(sell).Coins);
+            lock (Store.Current)
+            {
+                Assert.Equal(10m, Store.Current.Orders.Single(o => o.UserId == buyer.Id).Price);
+            }
         }
 
         [Fact]
@@ -195,13 +199,14 @@ namespace ElvaTor.Tests
                 .GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(null));
         }
 
-        static void ExpectChart(Driver driver, string query)
+        static void ExpectChart(Driver driver, string query, string rate)
         {
             var page = driver.WaitPage(p => p.GetType().Name == "ChartDetailsWebView", "the chart");
             var url = Host.Run(() => ((UrlWebViewSource)((WebView)((ContentPage)page).Content).Source).Url);
             Assert.Equal(AppFixture.ServerAddress + "/home/ChartDetails?curr=" + query, url);
             driver.WaitFor(() => Host.Log.LastOrDefault(d => d.Kind == "loading" && d.Title == "Loading" && !d.IsOpen), "the chart loaded");
-            Assert.True(new HttpClient().GetAsync(url).Result.IsSuccessStatusCode);
+            driver.WaitText(query.Split('&')[0].Replace('_', '/'));
+            Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d " + rate + "$", driver.Texts().Last());
             driver.Back();
             AccountTests.WaitHome(driver);
         }
@@ -216,7 +221,7 @@ namespace ElvaTor.Tests
             AccountTests.WaitHome(driver);
             driver.WaitText("INR 9.9600");
             TapChart(driver);
-            ExpectChart(driver, "BTK_INR");
+            ExpectChart(driver, "BTK_INR", "9.96");
 
             driver.Tap("⇋ BTK/INR");
             driver.WaitPage(p => p is ElvaTor.Views.Home.SelectCoinExchangeType, "pairs");
@@ -230,7 +235,7 @@ namespace ElvaTor.Tests
             Place(seller, Api.OrderSide.Sell, 65000, 0.5m, target: Api.CoinType.Bitcoin, reference: Api.CoinType.USDT);
             driver.WaitText("65000.00");
             TapChart(driver);
-            ExpectChart(driver, "BTC_USDT&source=1");
+            ExpectChart(driver, "BTC_USDT&source=1", "64250");
         }
 
         [Fact]
