@@ -91,7 +91,7 @@ namespace ElvaTor.Server
             return (Store.Current.Coins.FirstOrDefault(c => c.CoinAbbreviation == coins[0]), Store.Current.Coins.FirstOrDefault(c => coins.Length == 2 && c.CoinAbbreviation == coins[1]));
         }
 
-        // The chart page: the pair's rate at each change of its coins' rates, oldest first, as plain HTML.
+        // The chart page: the pair's rate after each second in which its coins' rates changed, oldest first, as plain HTML.
         static IResult ChartDetails(HttpRequest request)
         {
             Store store = Store.Current;
@@ -101,7 +101,8 @@ namespace ElvaTor.Server
                 if (target == null || reference == null)
                     return Results.NotFound();
                 var rows = store.RateHistory.Where(r => r.Coin == target.CoinType || r.Coin == reference.CoinType).Select(r => r.Time).OrderBy(t => t)
-                    .Select(t => "<tr><td>" + t.ToString("yyyy-MM-dd HH:mm:ss") + "</td><td>" + Number(Math.Round(store.PairRate(target.CoinType, reference.CoinType, t), 8)) + "</td></tr>").Distinct();
+                    .GroupBy(t => t.ToString("yyyy-MM-dd HH:mm:ss"))
+                    .Select(g => "<tr><td>" + g.Key + "</td><td>" + Number(Math.Round(store.PairRate(target.CoinType, reference.CoinType, g.Last()), 8)) + "</td></tr>");
                 return Results.Content("<html><body><h1>" + target.CoinAbbreviation + "/" + reference.CoinAbbreviation + "</h1><table><tr><th>Time</th><th>Rate</th></tr>" + string.Concat(rows) + "</table></body></html>", "text/html");
             }
         }
