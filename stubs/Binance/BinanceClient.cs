@@ -64,7 +64,7 @@ namespace Binance.Net
             return GetAsync<IBinanceTick>("/api/v3/ticker/24hr?symbol=" + Uri.EscapeDataString(symbol), ReadTick);
         }
 
-        internal static Binance24HPrice ReadTick(JToken json) => new Binance24HPrice { Symbol = (string)json["symbol"], LastPrice = Dec(json["lastPrice"]) };
+        internal static Binance24HPrice ReadTick(JToken json) => new Binance24HPrice { Symbol = (string)json["symbol"], OpenPrice = Dec(json["openPrice"]), LastPrice = Dec(json["lastPrice"]) };
 
         internal static BinanceEventOrderBook ReadOrderBook(string symbol, JToken json)
         {

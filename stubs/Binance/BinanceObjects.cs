@@ -6,6 +6,7 @@ namespace Binance.Net.Interfaces
     public interface IBinanceTick
     {
         string Symbol { get; }
+        decimal OpenPrice { get; }
         decimal LastPrice { get; }
     }
 
@@ -36,6 +37,7 @@ namespace Binance.Net.Objects.Spot.MarketData
     public class Binance24HPrice : IBinanceTick, IBinanceMiniTick
     {
         public string Symbol { get; set; }
+        public decimal OpenPrice { get; set; }
         public decimal LastPrice { get; set; }
     }
 

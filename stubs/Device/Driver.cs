@@ -119,6 +119,12 @@ namespace ElvaTor.Phone
             });
         }
 
+        public void Refresh()
+        {
+            var list = WaitFor(() => Host.Run(() => Host.Descendants(Host.CurrentPage).OfType<ListView>().FirstOrDefault(l => l.IsPullToRefreshEnabled)), "a list to pull down");
+            Host.Run(() => list.SendRefreshing());
+        }
+
         public void Scan(string text)
         {
             var scanner = (ZXingScannerPage)WaitPage(p => p is ZXingScannerPage);

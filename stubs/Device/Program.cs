@@ -7,7 +7,7 @@ namespace ElvaTor.Phone
 {
     public static class Program
     {
-        const string Help = "commands: tap <text> | type <placeholder>=<text> | type =<text> (field without placeholder) | <command> <text> @ <row text> (inside that list row) | pick <picker title or current item>=<item> | toggle <label> | answer <button> | scan <text> | back | show | quit";
+        const string Help = "commands: tap <text> | type <placeholder>=<text> | type =<text> (field without placeholder) | <command> <text> @ <row text> (inside that list row) | pick <picker title or current item>=<item> | toggle <label> | answer <button> | scan <text> | refresh | network on|off | back | show | quit";
 
         public static async Task Main()
         {
@@ -61,6 +61,12 @@ namespace ElvaTor.Phone
                     break;
                 case "scan":
                     driver.Scan(argument);
+                    break;
+                case "refresh":
+                    driver.Refresh();
+                    break;
+                case "network":
+                    Plugin.Connectivity.CrossConnectivity.NetworkOn = argument != "off";
                     break;
                 case "back":
                     driver.Back();

@@ -175,6 +175,30 @@ namespace ElvaTor.Tests
         }
 
         [Fact]
+        public void LoginStaysWhenTheAccountCannotBeRead()
+        {
+            var user = NewUser();
+            var driver = AppFixture.Launch();
+            driver.Type("Email or Phone", Email(user));
+            driver.Type("Password", "Pass@1234");
+            driver.Tap("Login");
+            driver.WaitPage("Create PIN");
+            EnterPin(driver);
+            driver.Tap("Next");
+            EnterPin(driver);
+            lock (Store.Current)
+            {
+                foreach (var token in Store.Current.Tokens.Where(t => t.Value.UserId == user.Id).ToList())
+                {
+                    Store.Current.Tokens.Remove(token.Key);
+                }
+            }
+            driver.Tap("Save");
+            Expect(driver, "Check your internet connection");
+            Assert.Equal("Login", driver.Title);
+        }
+
+        [Fact]
         public void TwoStepLoginAsksForAnOtp()
         {
             var user = NewUser(twoStep: "1");

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Acr.Settings;
 using ElvaTor.Phone;
 using Plugin.Connectivity;
@@ -30,6 +31,28 @@ namespace ElvaTor.Tests
             CrossLatestVersion.StoreVersion = null;
             Host.Clear();
             return Driver.Launch();
+        }
+
+        // The app's requests made during the action find no server, as when the network drops.
+        public static void Unreachable(Action action)
+        {
+            Environment.SetEnvironmentVariable("ELVATOR_SERVER", "http://127.0.0.1:9");
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ELVATOR_SERVER", ServerAddress);
+            }
+        }
+
+        public static void RefreshOffline(Driver driver)
+        {
+            CrossConnectivity.NetworkOn = false;
+            AccountTests.Expect(driver, "Unable to connect, please check internet connection", driver.Refresh);
+            CrossConnectivity.NetworkOn = true;
+            Assert.False(Host.Run(() => Host.Descendants(Host.CurrentPage).OfType<ListView>().Single(l => l.IsPullToRefreshEnabled).IsRefreshing));
         }
     }
 }

@@ -85,6 +85,7 @@ namespace ElvaTor.Tests
             var id = Assert.Single(ReferralIds(user)).Id;
             driver.Tap("Friends");
             driver.WaitDialog("No friends found");
+            AppFixture.RefreshOffline(driver);
 
             driver.Tap("Log Out");
             driver.WaitPage("Login");
@@ -163,10 +164,26 @@ namespace ElvaTor.Tests
                 }
             }
             var shown = Messages().Concat(Enumerable.Range(0, 30).Select(i => "Answer " + i)).ToList();
-            driver.Back();
-            driver.Tap("Support");
-            driver.WaitFor(() => Messages().Count == shown.Count ? "" : null, "every message, page by page");
+            var pages = 0;
+            var read = Api.Handlers["Support/GetSupportMessages"];
+            Api.Handlers["Support/GetSupportMessages"] = (body, context) =>
+            {
+                pages++;
+                return read(body, context);
+            };
+            try
+            {
+                driver.Back();
+                driver.Tap("Support");
+                driver.WaitFor(() => Messages().Count == shown.Count ? "" : null, "every message, page by page");
+                Thread.Sleep(500);
+            }
+            finally
+            {
+                Api.Handlers["Support/GetSupportMessages"] = read;
+            }
             Assert.Equal(shown, Messages());
+            Assert.Equal(3, pages);
             Assert.Equal(new[] { "How long does a bank withdrawal take?", "Bank withdrawals reach your account within 2 working days." }, shown.Take(2));
         }
 
@@ -175,6 +192,12 @@ namespace ElvaTor.Tests
         {
             var user = AccountTests.NewUser();
             var driver = OpenReferrals(user);
+            driver.WaitPage("Create Referral");
+            driver.Back();
+            driver.WaitPage("Referrals");
+            Thread.Sleep(1000);
+            Assert.Equal("Referrals", driver.Title);
+            driver.Tap("Add");
             driver.WaitPage("Create Referral");
             CrossConnectivity.NetworkOn = false;
             driver.Tap("Save");

@@ -1,4 +1,5 @@
 using System.Net.Http;
+using Plugin.Connectivity;
 using Plugin.LatestVersion;
 using ElvaTor.Phone;
 using ElvaTor.Server;
@@ -78,6 +79,14 @@ namespace ElvaTor.Tests
             Until(driver, () => ElvaTor.Views.Home.Dashboard.CoinRateHubConnection?.ConnectionId is string id && CoinRateHub.Members.Contains((id, group)), "the dashboard in the group " + group);
         }
 
+        static void Reopen(Driver driver, Page dashboard)
+        {
+            Host.Run(() => dashboard.ToolbarItems[0].Activate());
+            driver.WaitPage(p => p is ElvaTor.Views.Home.Markets, "markets");
+            driver.Back();
+            AccountTests.WaitHome(driver);
+        }
+
         [Fact]
         public void DashboardPlacesALimitOrderThatFillsAndCancels()
         {
@@ -137,6 +146,53 @@ namespace ElvaTor.Tests
             Check("Sell", "9", "10", "You cannot make a bid lower than 5% of the current price");
             Check("Sell", "10", "1500", "Daily Bitkin sell limit exceeded!");
             Check("Sell", "10", "800", "Unable to create order, not enough balance");
+            driver.Type("Total(INR)", ".");
+            driver.Type("Price(INR)", "11");
+            Host.Run(() => { });
+            Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
+        public void DashboardOrderBookFollowsTheChosenSide()
+        {
+            FreshMarket();
+            var buyer = Trader(1000, 0);
+            var driver = AccountTests.LogIn(Trader(0, 0));
+            var dashboard = AccountTests.WaitHome(driver);
+            driver.WaitText("INR 9.9600");
+            Expect(driver, "Select", () => driver.Tap("All"));
+            driver.Answer("Cancel");
+            Assert.Contains("All", driver.Texts());
+            Expect(driver, "Select", () => driver.Tap("All"));
+            driver.Answer("Buy");
+            Reopen(driver, dashboard);
+            Joined(driver, "Bitkin_INR");
+            Place(buyer, Api.OrderSide.Buy, 8.5m, 2);
+            driver.WaitText("8.5000");
+        }
+
+        [Fact]
+        public void DashboardComesBackAfterAnOfflineReload()
+        {
+            FreshMarket();
+            var buyer = Trader(1000, 0);
+            var seller = Trader(0, 100);
+            Place(buyer, Api.OrderSide.Buy, 9, 1);
+            var driver = AccountTests.LogIn(Trader(0, 0));
+            var dashboard = AccountTests.WaitHome(driver);
+            driver.WaitText("INR 9.9600");
+            Joined(driver, "Bitkin_INR");
+            var first = ElvaTor.Views.Home.Dashboard.CoinRateHubConnection.ConnectionId;
+            CrossConnectivity.NetworkOn = false;
+            Expect(driver, "Unable to connect, please check your internet connection", () => Reopen(driver, dashboard));
+            CrossConnectivity.NetworkOn = true;
+            Joined(driver, "Bitkin_INR");
+            Place(seller, Api.OrderSide.Sell, 9, 1);
+            Thread.Sleep(500); // the fill's new rate reaches a dashboard that holds no prices
+            Reopen(driver, dashboard);
+            driver.WaitText("INR 9.0000");
+            Until(driver, () => !CoinRateHub.Connections.Contains(first), "the first hub connection closed");
+            Assert.Empty(Host.Errors);
         }
 
         [Fact]
@@ -215,6 +271,10 @@ namespace ElvaTor.Tests
         public void PairChoiceOpensTheDashboardOnABinancePair()
         {
             FreshMarket();
+            lock (Store.Current)
+            {
+                Store.Current.RateHistory.Insert(0, new CoinRate { Coin = CoinType.Bitcoin, Rate = 60000, Time = DateTime.Now.AddDays(-2) });
+            }
             var seller = Trader(0, 0);
             Balance(seller, CoinType.Bitcoin).Available = 1;
             var driver = AccountTests.LogIn(Trader(0, 0));
@@ -223,8 +283,14 @@ namespace ElvaTor.Tests
             TapChart(driver);
             ExpectChart(driver, "BTK_INR", "9.96");
 
-            driver.Tap("⇋ BTK/INR");
+            CrossConnectivity.NetworkOn = false;
+            Expect(driver, "Unable to connect, please check internet connection", () => driver.Tap("⇋ BTK/INR"));
             driver.WaitPage(p => p is ElvaTor.Views.Home.SelectCoinExchangeType, "pairs");
+            CrossConnectivity.NetworkOn = true;
+            driver.Tap("Wallet");
+            driver.Tap("Balance");
+            driver.WaitPage("Balance");
+            driver.Back();
             driver.WaitText("USDT/INR");
             driver.Type("Search eg. BTK/USDT", "btc/usdt");
             driver.WaitText("64250.00000000");
@@ -232,6 +298,7 @@ namespace ElvaTor.Tests
             driver.Tap("BTC/USDT");
             driver.WaitText("⇋ BTC/USDT");
             driver.WaitText("USDT 64250.00");
+            driver.WaitText("+7.08%");
             Place(seller, Api.OrderSide.Sell, 65000, 0.5m, target: Api.CoinType.Bitcoin, reference: Api.CoinType.USDT);
             driver.WaitText("65000.00");
             TapChart(driver);
@@ -259,6 +326,11 @@ namespace ElvaTor.Tests
             CrossLatestVersion.StoreVersion = null;
         }
 
+        static List<decimal> Prices(Driver driver)
+        {
+            return Host.Run(() => Host.Descendants(driver.CurrentPage).OfType<ListView>().Single().TemplatedItems.Select(c => ((Api.CoinOrder)c.BindingContext).Price).ToList());
+        }
+
         [Fact]
         public void OrdersListsTheUsersOrdersWithFilterAndDetails()
         {
@@ -268,6 +340,7 @@ namespace ElvaTor.Tests
             Place(seller, Api.OrderSide.Sell, 10, 5);
             Place(buyer, Api.OrderSide.Buy, 10, 5);
             Place(buyer, Api.OrderSide.Buy, 9, 2);
+            Place(buyer, Api.OrderSide.Buy, 8, 3);
             var driver = AccountTests.LogIn(buyer);
             AccountTests.WaitHome(driver);
             driver.Tap("Orders");
@@ -285,15 +358,25 @@ namespace ElvaTor.Tests
             driver.Back();
             driver.WaitPage("My Orders");
 
-            driver.Tap("Filter");
+            AppFixture.Unreachable(() => Expect(driver, "Unable to load filter options, please try again", () => driver.Tap("Filter")));
             driver.Pick("Closed", "Open");
             driver.Tap("Save Changes");
             driver.WaitText("Open");
             Assert.DoesNotContain("Closed", driver.Texts());
+            driver.WaitFor(() => Prices(driver).Count == 2 ? "" : null, "the two open orders");
+            Assert.Equal(new[] { 8m, 9m }, Prices(driver));
             driver.Tap("Filter");
             driver.Tap("Reset");
             driver.Tap("Save Changes");
             driver.WaitText("Closed");
+            Host.Run(() =>
+            {
+                driver.CurrentPage.ToolbarItems.Single(t => t.Text == "Filter").Activate();
+                Host.Descendants(Host.Popups.Last()).OfType<Button>().Single(b => b.Text == "Save Changes").SendClicked();
+            });
+            driver.WaitPage("My Orders");
+            driver.WaitText("Closed");
+            AppFixture.RefreshOffline(driver);
         }
     }
 }

@@ -2,6 +2,7 @@ using System.Reflection;
 using Android.Content;
 using ElvaTor.Phone;
 using ElvaTor.Server;
+using Plugin.Connectivity;
 using Xamarin.Forms;
 using Xunit;
 using static ElvaTor.Tests.AccountTests;
@@ -91,6 +92,7 @@ namespace ElvaTor.Tests
             var tron = Address(user, CoinType.USDT, Network.Tron);
             Assert.StartsWith("T", tron);
             driver.WaitText(tron);
+            driver.WaitText("Send only TRC20 to this deposite address");
             Expect(driver, "Address copied!", () => driver.Tap(tron));
             Assert.Equal(tron, Clipboard.Text);
 
@@ -203,34 +205,55 @@ namespace ElvaTor.Tests
 
             driver.Pick("Coin Types", "USDT");
             driver.WaitFor(() => Rows(driver).Count == 2 ? "" : null, "the USDT transactions");
+            AppFixture.Unreachable(() => Expect(driver, "Unable to load data, please try again", () => driver.Pick("Transaction Types", "Deposit")));
+            driver.Answer("Ok");
             driver.Pick("Transaction Types", "Withdraw");
             driver.WaitFor(() => Rows(driver).Count == 1 ? "" : null, "the USDT withdrawal");
             Assert.Contains("0xwithdraw", Rows(driver)[0]);
             driver.Pick("Transaction Types", "Deposit");
             driver.WaitFor(() => Rows(driver).Count == 1 && Rows(driver)[0].Contains("0xdeposit") ? "" : null, "the USDT deposit");
+
+            driver.Pick("Transaction Types", "Withdraw");
+            driver.WaitFor(() => Rows(driver).Count == 1 && Rows(driver)[0].Contains("0xwithdraw") ? "" : null, "the USDT withdrawal again");
+            driver.Tap("Balance");
+            driver.WaitPage("Balance");
+            driver.Back();
+            driver.WaitPage("Transaction");
+            Thread.Sleep(1000);
+            driver.Pick("Coin Types", "USDT");
+            driver.WaitFor(() => Rows(driver).Count == 1 && Rows(driver)[0].Contains("0xwithdraw") ? "" : null, "the USDT withdrawal after coming back");
         }
 
         [Fact]
         public void BankTransferHoldsTheAmountUntilCancelled()
         {
-            var user = Holder(CoinType.INR, 5000);
+            var user = Holder(CoinType.INR, 1500);
             var driver = Open(user, "Bank Transfer");
             driver.WaitText("Approved");
-            driver.WaitText("5000");
-            TypeUntil(driver, "Amount to transfer", "1000", "990 INR");
+            driver.WaitText("1500");
+            TypeUntil(driver, "Amount to transfer", "500", "490 INR");
             driver.WaitText("10 INR");
             // the page asks whether the contacts are verified as it opens; until the answer is in, Transfer refuses
             driver.WaitFor(() => Host.Run(() => (bool)driver.CurrentPage.GetType().GetField("IsUserContactVerified", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(driver.CurrentPage)) ? "" : null, "the contacts checked");
+            Expect(driver, "Withdraw request has been initiated, it may take upto 2 hrs for completion.", () => Host.Run(() =>
+            {
+                var transfer = Host.Descendants(driver.CurrentPage).OfType<Button>().Single(b => b.Text == "Transfer");
+                transfer.SendClicked();
+                transfer.SendClicked();
+            }));
+            driver.WaitText("1000");
+            TypeUntil(driver, "Amount to transfer", "1000", "990 INR");
             Expect(driver, "Withdraw request has been initiated, it may take upto 2 hrs for completion.", () => driver.Tap("Transfer"));
-            Assert.Equal((4000m, 1000m), (Balance(user, CoinType.INR).Available, Balance(user, CoinType.INR).Pending));
+            Assert.Equal((0m, 1500m), (Balance(user, CoinType.INR).Available, Balance(user, CoinType.INR).Pending));
 
-            driver.Tap("Bank Withdrawals");
-            driver.WaitPage("Bank Withdrawals");
+            AppFixture.Unreachable(() => Expect(driver, "Unable to load data, please try again", () => driver.Tap("Bank Withdrawals")));
+            driver.Answer("Ok");
+            driver.Refresh();
             driver.WaitText("Pending");
-            Expect(driver, "Your withdrawal request has been cancelled", () => driver.Tap("Pending"));
-            Assert.Equal((5000m, 0m), (Balance(user, CoinType.INR).Available, Balance(user, CoinType.INR).Pending));
+            Expect(driver, "Your withdrawal request has been cancelled", () => driver.Tap("Pending @ 990"));
+            Assert.Equal((1000m, 500m), (Balance(user, CoinType.INR).Available, Balance(user, CoinType.INR).Pending));
             driver.WaitText("Cancelled");
-            Assert.NotEqual("-", Rows(driver).Single().Last());
+            Assert.NotEqual("-", Rows(driver).Single(r => r.Contains("Cancelled")).Last());
         }
 
         [Fact]
@@ -241,7 +264,13 @@ namespace ElvaTor.Tests
             {
                 pending.BankDetails.Status = default;
             }
-            var driver = Open(pending, "Bank Transfer");
+            var driver = Open(pending, "Deposit");
+            CrossConnectivity.NetworkOn = false;
+            Expect(driver, "Unable to connect, please check internet connection", () => driver.Tap("Bank Transfer"));
+            CrossConnectivity.NetworkOn = true;
+            driver.Back();
+            Assert.Empty(Host.Errors);
+            driver.Tap("Bank Transfer");
             driver.WaitText("Pending");
             Expect(driver, "Your bank details must be approved", () => driver.Tap("Transfer"));
             driver.Answer("Ok");

@@ -296,8 +296,16 @@ namespace ElvaTor.Views.Exchange
             PickerSortByCoin.ItemsSource = new List<string>() { "Select", "Ascending", "Descending" };
             PickerSortByOrderDate.ItemsSource = new List<string>() { "Ascending", "Descending" };
             PickerSortByPrice.ItemsSource = new List<string>() { "Select", "Ascending", "Descending" };
+            UpdateFilterOptionsInUI();
 
-            var data = await Common.Clients.GetCoinsClient().GetCryptoCoinsAsync("YOUR_ACCESS_TOKEN");
+            ObservableCollection<CryptoCoin> data = null;
+            try
+            {
+                data = await Common.Clients.GetCoinsClient().GetCryptoCoinsAsync("YOUR_ACCESS_TOKEN");
+            }
+            catch (Exception)
+            {
+            }
             if(data == null || data.Count <= 0)
             {
                 Acr.UserDialogs.UserDialogs.Instance.Toast("Unable to load filter options, please try again");
@@ -313,7 +321,6 @@ namespace ElvaTor.Views.Exchange
 
                 UpdateCurrencyUI();
             }
-            UpdateFilterOptionsInUI();
         }
 
         void UpdateFilterOptionsInUI()
@@ -412,7 +419,7 @@ namespace ElvaTor.Views.Exchange
                     PickerSortByCoin.SelectedIndex = 2;
             }
 
-            if (!OrdersOptions.SortByOrderedOnAscending)
+            if (OrdersOptions.SortByOrderedOnAscending)
                 PickerSortByOrderDate.SelectedIndex = 0;
             else
                 PickerSortByOrderDate.SelectedIndex = 1;

@@ -343,7 +343,7 @@ namespace ElvaTor.Views.Account
 						UserDialogs.Instance.HideLoading();
 						IsBusy = false;
 					}
-					if (e.Result != null)
+					else if (e.Result != null)
 					{
 						Helper.SetSetting("IdCardStatus", e.Result.Status);
 						accountClient.GetBankDetailsAsync(Helper.GetSetting("UserId").ToString(), Helper.GetSetting("Token").ToString());
@@ -375,7 +375,7 @@ namespace ElvaTor.Views.Account
 						UserDialogs.Instance.HideLoading();
 						IsBusy = false;
 					}
-					if (e.Result != null)
+					else if (e.Result != null)
 					{
 						Helper.SetSetting("BankStatus", e.Result.Status);
 						App.NavigateToHome(null);

@@ -42,7 +42,8 @@ namespace ElvaTor.Views.Home
             base.OnAppearing();
 
             // get all coin options from api server
-            GetCoinExchangeTypes();
+            if (ExchangeTypes.Count <= 0)
+                GetCoinExchangeTypes();
         }
         #endregion Override
 
@@ -222,6 +223,7 @@ namespace ElvaTor.Views.Home
                 if (CrossConnectivity.Current.IsConnected == false)
                 {
                     UserDialogs.Instance.Toast("Unable to connect, please check internet connection");
+                    IsDownloading = false;
                     return;
                 }
 
@@ -250,6 +252,7 @@ namespace ElvaTor.Views.Home
                 finally
                 {
                     UserDialogs.Instance.HideLoading();
+                    IsDownloading = false;
                 }
                 #endregion
             }

@@ -42,7 +42,7 @@ namespace ElvaTor.Views.Support
 
         private void ChatList_ItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
-            if (SupportMessages.Count < PageSize)
+            if (SupportMessages.Count < PageSize || e.Item != SupportMessages.Last())
                 return;
             PageNumber++;
             GetSupportMessages();

@@ -333,6 +333,7 @@ namespace ElvaTor.Views.Wallet
             }
             catch (Exception e)
             {
+                IsBusy = false;
                 await DisplayAlert("Oops!", "Unable to load data, please try again", "Ok");
             }
             finally

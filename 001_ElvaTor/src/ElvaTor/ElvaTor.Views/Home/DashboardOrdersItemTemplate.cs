@@ -45,7 +45,7 @@ namespace ElvaTor.Views.Home
                 Padding = new Thickness(2,1),
 
                 ColumnDefinitions = { new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) }, new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) } },
-                RowDefinitions = { new RowDefinition() { Height = new GridLength(10, GridUnitType.Absolute) }, },
+                RowDefinitions = { new RowDefinition() { Height = new GridLength(10, GridUnitType.Auto) }, },
                 Children = { labelTradeType, labelCryptoValue }
                 
             };

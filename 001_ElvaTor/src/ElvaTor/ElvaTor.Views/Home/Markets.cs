@@ -219,7 +219,7 @@ namespace ElvaTor.Views.Home
                 {
                     cryptoCoinMarkets.Add(item);
                 }
-                ListViewMarkets.ItemsSource = cryptoCoinMarkets;
+                SearchBar_TextChanged(searchBar, new TextChangedEventArgs(null, searchBar.Text));
               
             }
             catch (Exception ee)

@@ -248,6 +248,7 @@ namespace ElvaTor.Views.Account
                 userContact.Contact = EntryUserName.Text.Trim();
             }
 
+            accountClient.SendOTPOnContactCompleted -= AccountClient_SendOTPOnContactCompleted;
             accountClient.SendOTPOnContactCompleted += AccountClient_SendOTPOnContactCompleted;
             accountClient.SendOTPOnContactAsync(userContact, "YOUR_APP_ID");
             UserDialogs.Instance.ShowLoading();

@@ -281,7 +281,7 @@ namespace ElvaTor.Views.Account
                 }
                 UserDialogs.Instance.HideLoading();
 
-                accountClient.UpdateSettingCompleted -= AccountClient_UpdateSettingCompleted;
+                ((AccountClient)sender).UpdateSettingCompleted -= AccountClient_UpdateCurrencyRates;
             });
         }
         private void AccountClient_GetUserSettingsCompleted(object sender, GetUserSettingsCompletedEventArgs e)
@@ -304,7 +304,7 @@ namespace ElvaTor.Views.Account
                         }
                         else if(us.Setting=="CURRENCY")
                         {
-                            SelectedCurrency= Helper.GetCurrencySymbol(us.Value);
+                            SelectedCurrency= us.Value;
                             Helper.SetSetting("SelectedCurrency", us.Value);
                             PickerSelectedCurrency.SelectedItem = us.Value;
                         }
@@ -313,7 +313,7 @@ namespace ElvaTor.Views.Account
                     if (Helper.GetSetting("SelectedCurrency") == null || Helper.GetSetting("SelectedCurrency").ToString()=="")
                     {
                         string c= RegionInfo.CurrentRegion.ISOCurrencySymbol ?? "USD";
-                        Helper.SetSetting("SelectedCurrency", SelectedCurrency);
+                        Helper.SetSetting("SelectedCurrency", c);
                         PickerSelectedCurrency.SelectedItem = c;
                     }
                 }

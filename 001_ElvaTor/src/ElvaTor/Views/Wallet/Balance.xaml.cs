@@ -268,7 +268,7 @@ namespace ElvaTor.Views.Wallet
                     {
                         cryptoCoinBalances.Add(uWalletBalance);
                     }
-                    ListViewBalance.ItemsSource = cryptoCoinBalances;
+                    SearchBar_TextChanged(searchBar, new TextChangedEventArgs(null, searchBar.Text));
                 }
             }
             catch (Exception)

@@ -45,7 +45,8 @@ namespace ElvaTor.Views.Wallet
             base.OnAppearing();
             UserDialogs.Instance.ShowLoading(message: "Loading..");
             // Make initial Selection On picker   
-            this.PickerSelectedWalletType.SelectedIndex = 0;
+            if (this.PickerSelectedWalletType != null)
+                this.PickerSelectedWalletType.SelectedIndex = 0;
             await GetBalances();
             UserDialogs.Instance.HideLoading();
         }
@@ -335,6 +336,9 @@ namespace ElvaTor.Views.Wallet
         /// </summary> 
         private async void ButtonCreateWithdrawal_Clicked(object sender, EventArgs e)
         {
+            if (IsBusy)
+                return;
+            IsBusy = true;
             try
             {
                 if (!CrossConnectivity.Current.IsConnected)
@@ -384,7 +388,7 @@ namespace ElvaTor.Views.Wallet
                 }
 
                 //Verifies whether user has enough balance before initiating request     
-                if (FiatWalletBalance.AvailableBalance < (EnteredAmount + FeesCalculation))
+                if (FiatWalletBalance.AvailableBalance < EnteredAmount)
                 {
                     UserDialogs.Instance.Toast("Balance is low to process the request");
                     return;
@@ -410,6 +414,7 @@ namespace ElvaTor.Views.Wallet
                 if (IsSuccessResult)
                 {
                     UserDialogs.Instance.Toast("Withdraw request has been initiated, it may take upto 2 hrs for completion.");
+                    await GetBalances();
                 }
                 else
                 {
@@ -419,6 +424,10 @@ namespace ElvaTor.Views.Wallet
             catch (Exception ey)
             {
                 UserDialogs.Instance.Toast("Unable to create request, kindly try again");
+            }
+            finally
+            {
+                IsBusy = false;
             }
         }
 
@@ -471,14 +480,14 @@ namespace ElvaTor.Views.Wallet
         /// <summary>
         /// Event occurs on Picker Selected Index Changed    
         /// </summary> 
-        private void PickerSelectedWalletType_SelectedIndexChanged(object sender, EventArgs e)
+        private async void PickerSelectedWalletType_SelectedIndexChanged(object sender, EventArgs e)
         {
             try
             {
                 UserDialogs.Instance.ShowLoading(message: "Loading..");
-                GetUserBankDetails();
-                GetBalances();
-                GetCoinFees();
+                await GetUserBankDetails();
+                await GetBalances();
+                await GetCoinFees();
                 EntryCoinAmount.Text = "";
                 UserDialogs.Instance.HideLoading();
             }

@@ -352,6 +352,7 @@ namespace ElvaTor.Views.Wallet
             {
                 LabelDepositAddress.Text = SegmentItems[e.Index].StyleId.ToString();
                 DepositWalletNetwork = GetWalletNetwork(LabelDepositAddress.Text);
+                ShowNetworkInfo();
                 return;
             }
 
@@ -361,11 +362,16 @@ namespace ElvaTor.Views.Wallet
                 DepositWalletNetwork = Network.Ethereum;
             else if (SegmentItems[e.Index].Text == "TRC20")
                 DepositWalletNetwork = Network.Tron;
+            else if (SegmentItems[e.Index].Text == "EvviRa")
+                DepositWalletNetwork = Network.EvviRa;
 
             try
             {
                 UserDialogs.Instance.ShowLoading();
+                var coin = SelectedCoin;
                 var userWallet = await DownloadUserWallets(DepositWalletNetwork);
+                if (coin != SelectedCoin)
+                    return;
 
                 if (userWallet == null || userWallet.Count <= 0)
                 {
@@ -375,6 +381,7 @@ namespace ElvaTor.Views.Wallet
 
                 SegmentItems[e.Index].StyleId = userWallet[0].WalletAddress;
                 LabelDepositAddress.Text = userWallet[0].WalletAddress;
+                ShowNetworkInfo();
             }
             catch (Exception)
             {
@@ -400,7 +407,10 @@ namespace ElvaTor.Views.Wallet
 
             try
             {
+                var coin = SelectedCoin;
                 var walletBalance = await client.GetUserWalletBalanceAsync(Helper.GetSetting("UserId").ToString(), SelectedCoin, Helper.GetSetting("Token").ToString());
+                if (coin != SelectedCoin)
+                    return;
 
                 if (walletBalance == null)
                 {
@@ -461,7 +471,10 @@ namespace ElvaTor.Views.Wallet
             var client = Clients.GetCoinsClient();
             try
             {
+                var coin = SelectedCoin;
                 var confirmations = await client.GetRequiredCoinConfirmationsAsync(SelectedCoin, AppKey);
+                if (coin != SelectedCoin)
+                    return;
                 if (confirmations < 0)
                 {
                     UserDialogs.Instance.HideLoading();
@@ -513,7 +526,10 @@ namespace ElvaTor.Views.Wallet
         {
             try
             {
+                var coin = SelectedCoin;
                 var userWallets = await DownloadUserWallets();
+                if (coin != SelectedCoin)
+                    return;
                 if (userWallets == null || userWallets.Count == 0)
                 {
                     UserDialogs.Instance.HideLoading();
@@ -629,7 +645,7 @@ namespace ElvaTor.Views.Wallet
         {
             var cryptoCoin = GetSelectedCoin();
             SegmentItems.Clear();
-            if (cryptoCoin.Networks == null || cryptoCoin.Networks.Count <= 0)
+            if (cryptoCoin?.Networks == null || cryptoCoin.Networks.Count <= 0)
             {
                 foreach (var wallet in UserWallets)
                 {

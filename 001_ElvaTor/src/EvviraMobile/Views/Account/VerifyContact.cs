@@ -67,7 +67,8 @@ namespace ElvaTor.Views.Account
                         return;
                     }
 
-                    SendOTP();
+                    if (!SendOTP())
+                        return;
                     IsAbleToSend = false;
                     for (int i = 30; i > 0; i--)
                     {
@@ -180,17 +181,19 @@ namespace ElvaTor.Views.Account
             });
         }
 
-        private void SendOTP()
+        private bool SendOTP()
         {
             if (!CrossConnectivity.Current.IsConnected)
             {
                 UserDialogs.Instance.Toast("Unable to connect, please check internet connection");
-                return;
+                return false;
             }
 
+            accountClient.SendOTPOnContactCompleted -= AccountClient_SendOTPOnContactCompleted;
             accountClient.SendOTPOnContactCompleted += AccountClient_SendOTPOnContactCompleted;
             accountClient.SendOTPOnContactAsync(Contact, "YOUR_ACCESS_KEY");
             UserDialogs.Instance.ShowLoading();
+            return true;
         }
 
         private void AccountClient_SendOTPOnContactCompleted(object sender, SendOTPOnContactCompletedEventArgs e)

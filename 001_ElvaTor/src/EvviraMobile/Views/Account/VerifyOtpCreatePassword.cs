@@ -141,6 +141,7 @@ namespace ElvaTor.Views.Account
                 ContactType = UserName.Contains("@") ? UserContactType.Email : UserContactType.SmsNumber
             };
 
+            accountClient.CreatePasswordCompleted -= AccountClient_CreatePasswordCompleted;
             accountClient.CreatePasswordCompleted += AccountClient_CreatePasswordCompleted;
             accountClient.CreatePasswordAsync(contact, EntryOtp.Text.Trim(), EntryNewPassword.Text.Trim(), "YOUR_ACCESS_KEY");
             UserDialogs.Instance.ShowLoading();

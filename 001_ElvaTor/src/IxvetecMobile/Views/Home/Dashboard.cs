@@ -976,6 +976,8 @@ namespace ElvaTor.Views.Home
             try
             {                
 		    var action= await DisplayActionSheet("Select", "Cancel", null,"All","Buy","Sell");		      
+			if (string.IsNullOrEmpty(action) || action == "Cancel")
+				return;
 			EntryrOrderSide.Text = action;
 			switch (action)
 			{
@@ -1221,7 +1223,7 @@ namespace ElvaTor.Views.Home
 			decimal amount = Convert.ToDecimal(InputAmount.Value);
 			decimal price=Convert.ToDecimal(InputPrice.Value);
 			LabelInputPriceInCurrency.Text = "≈" + SelectedCurrency.Symbol + (ReferenceCurrencyPrice * price * SelectedCurrency.Rate).ToString("F" + 2.ToString());
-			if (amount == 0  || string.IsNullOrEmpty(EntryTotalAmount.Text) ||Convert.ToDecimal(EntryTotalAmount.Text)<=0||price==0)
+			if (amount == 0  || string.IsNullOrEmpty(EntryTotalAmount.Text) ||!decimal.TryParse(EntryTotalAmount.Text, out decimal total)||total<=0||price==0)
 				return;
             decimal commission = await GetCommission();
 			IsCalculatingTotalAmount=true;
@@ -1549,6 +1551,7 @@ namespace ElvaTor.Views.Home
             }
             catch (Exception)
             {
+                walletBalance = null;
             }
             return walletBalance;
         }
@@ -1590,6 +1593,8 @@ namespace ElvaTor.Views.Home
                 if (BuyOrders == null)
                 {
                     UserDialogs.Instance.Toast("Unable to connect, please check your internet connection");
+                    BuyOrders = new ObservableCollection<CoinOrder>();
+                    BuyOrdersListView.ItemsSource = BuyOrders;
                     return;
                 }
                 if (!IsAmountDecimalCalculated && BuyOrders.Count > 0)
@@ -1606,9 +1611,9 @@ namespace ElvaTor.Views.Home
                     CalculateAmountDecimals(SellOrdersTemp); /*Decimal calculation based on sell order values !*/
                 }
 
+				SellOrders.Clear();
 				if (SellOrdersTemp == null || SellOrdersTemp.Count <= 0)
 					return;
-				SellOrders.Clear();
 				for (int i = SellOrdersTemp.Count - 1; i >= 0; i--)
 				{
 					SellOrders.Add(SellOrdersTemp[i]);
@@ -1628,15 +1633,17 @@ namespace ElvaTor.Views.Home
                 if (BuyOrders == null)
                 {
                     UserDialogs.Instance.Toast("Unable to connect, please check your internet connection");
+                    BuyOrders = new ObservableCollection<CoinOrder>();
+                    BuyOrdersListView.ItemsSource = BuyOrders;
                     return;
                 }
+				BuyOrdersListView.ItemsSource = BuyOrders;
 				if (BuyOrders.Count <= 0)
 					return;
 				if (!IsAmountDecimalCalculated && BuyOrders.Count > 0)
                 {
                     CalculateAmountDecimals(BuyOrders);
                 }
-				BuyOrdersListView.ItemsSource = BuyOrders;
 			}
             else if (EntryrOrderSide.Text == "Sell")
             {
@@ -1652,9 +1659,9 @@ namespace ElvaTor.Views.Home
                 {
                     CalculateAmountDecimals(SellOrdersTemp);
                 }
+                SellOrders.Clear();
                 if (SellOrdersTemp == null || SellOrdersTemp.Count <= 0)
                     return;
-                SellOrders.Clear();
                 for (int i = SellOrdersTemp.Count - 1; i >= 0; i--)
                 {
                     SellOrders.Add(SellOrdersTemp[i]);
@@ -1981,6 +1988,8 @@ namespace ElvaTor.Views.Home
 		#region Live Updates of New Orders
 		async Task InitializeHubConnection()
         {
+            if (CoinRateHubConnection != null)
+                await CoinRateHubConnection.DisposeAsync();
             CoinRateHubConnection = new HubConnectionBuilder().WithUrl(Constants.Url("https://orders.exchange.example/coinratehub")).Build();
             CoinRateHubConnection.On<CoinOrder>("addNewOrder", (order)=>
                 {
@@ -2093,13 +2102,16 @@ namespace ElvaTor.Views.Home
                     {
                         if (!string.IsNullOrEmpty(order.UserId) && order.UserId == Helper.GetSetting("UserId").ToString())
                         {
-                            int matchPosition = OpenOrders.ToList().FindIndex(x => x.OrderId == order.OrderId);
-                            /*Duplicate entry*/
-                            if (matchPosition >= 0)
+                            Device.BeginInvokeOnMainThread(() =>
                             {
-                                return;
-                            }
-                            OpenOrders.Add(order);
+                                int matchPosition = OpenOrders.ToList().FindIndex(x => x.OrderId == order.OrderId);
+                                /*Duplicate entry*/
+                                if (matchPosition >= 0)
+                                {
+                                    return;
+                                }
+                                OpenOrders.Add(order);
+                            });
                         }
                     }
                     catch (Exception)
@@ -2182,6 +2194,8 @@ namespace ElvaTor.Views.Home
 							{
 								ReferenceCurrencyPrice = rate.Rate;
 							}
+							if (ReferenceCurrencyPrice == 0)
+								return;
 							SymbolPrice = TargetCurrencyPrice / ReferenceCurrencyPrice;
 							LabelPrice.Text = ReferenceCurrency.CoinAbbreviation + " " + SymbolPrice.ToString("F" + PriceDecimal.ToString());
 							SetLabelPriceInCurrency();
@@ -2378,7 +2392,7 @@ namespace ElvaTor.Views.Home
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    Past24HourPrice = result.Data.LastPrice;
+                    Past24HourPrice = result.Data.OpenPrice;
                 });
             }
             else

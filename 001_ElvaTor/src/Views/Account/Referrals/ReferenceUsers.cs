@@ -171,8 +171,8 @@ namespace ElvaTor.Views.Account.Referrals
                 {
                     Navigation.PushAsync(new OrderDetails(order));
                 }
-                ListViewOrders.SelectedItem = null;
             }
+            ListViewOrders.SelectedItem = null;
         }
 
         private async Task GetReferenceUsers()
@@ -187,6 +187,7 @@ namespace ElvaTor.Views.Account.Referrals
             {
                 UserDialogs.Instance.Toast("Unable to connect, please check internet connection");
                 IsBusy = false;
+                ListViewOrders.IsRefreshing = false;
                 return;
             }
 
@@ -206,6 +207,7 @@ namespace ElvaTor.Views.Account.Referrals
                     else {
                         UserDialogs.Instance.Toast("No friends yet");
                     }
+                    return;
                 }
 
                 foreach (var r in response)

@@ -17,6 +17,7 @@ namespace ElvaTor.Views.Account.Referrals
         ListView ListViewReferrals;
 
         ObservableCollection<ReferralId> ListOfReferrals = new ObservableCollection<ReferralId>();
+        bool IsAddReferralShown;
 
         public Referrals()
         {
@@ -118,8 +119,9 @@ namespace ElvaTor.Views.Account.Referrals
                         ListOfReferrals = referrals;
                         ListViewReferrals.ItemsSource = ListOfReferrals;
                     }
-                    else
+                    else if (!IsAddReferralShown)
                     {
+                        IsAddReferralShown = true;
                         await Navigation.PushAsync(new AddReferral(null));
                     }
                 }

@@ -71,7 +71,7 @@ namespace ElvaTor.Views.Account
                                 this.EntryAccountHolder.Text = result.OwnerName;
                                 if (result.Status == BankStatus.Accepted)
                                 {
-                                    imageActive.Source = Device.OnPlatform("Icons/greentick.png", "greentick.png", "Icons/greentick .png");
+                                    imageActive.Source = Device.OnPlatform("Icons/greentick.png", "greentick.png", "Icons/greentick.png");
                                 }
                                 else if (result.Status == BankStatus.Rejected)
                                 {
@@ -427,6 +427,7 @@ namespace ElvaTor.Views.Account
                     catch (Exception)
                     {
                         Acr.UserDialogs.UserDialogs.Instance.HideLoading();
+                        Acr.UserDialogs.UserDialogs.Instance.Toast("Something wrongs..");
                     }
                 }
                 else

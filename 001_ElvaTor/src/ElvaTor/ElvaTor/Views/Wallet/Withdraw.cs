@@ -680,6 +680,7 @@ namespace ElvaTor.Views.Wallet
             }
             catch (Exception Ex)
             {
+                UserDialogs.Instance.Toast("Unable to connect, please check your internet connection");
                 return;
             }
             finally

@@ -38,7 +38,8 @@ namespace ElvaTor.Views.Wallet
             await GetCryptoCoins();
             TransactionOptions.PageNumber = 0;
             TransactionOptions.PageSize = 20;
-            TransactionOptions.TransactionType = WalletTransactionType.Received;
+            if (!TransactionOptions.ApplyTransactionType)
+                TransactionOptions.TransactionType = WalletTransactionType.Received;
             TransactionOptions.ApplyTypeOfCoin = false;
             await GetTransactions();
         }
@@ -286,6 +287,7 @@ namespace ElvaTor.Views.Wallet
             }
             catch (Exception)
             {
+                IsBusy = false;
                 await DisplayAlert("Oops!", "Unable to load data, please try again", "Ok");
             }
             finally
@@ -315,6 +317,7 @@ namespace ElvaTor.Views.Wallet
                 PickerCoinType.ItemsSource = array;
                 PickerCoinType.ItemDisplayBinding = new Binding("CoinName");
                 PickerCoinType.SelectedIndex = 0;
+                PickerCoinType.SelectedIndexChanged -= PickerCoinType_SelectedIndexChanged;
                 PickerCoinType.SelectedIndexChanged += PickerCoinType_SelectedIndexChanged;
             }
             catch (Exception)

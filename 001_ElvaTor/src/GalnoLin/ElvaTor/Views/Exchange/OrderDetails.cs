@@ -245,8 +245,8 @@ namespace ElvaTor.Views.Exchange
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 ColumnDefinitions =
                 {
-                    new ColumnDefinition{Width=new GridLength(3,GridUnitType.Absolute)},
-                    new ColumnDefinition{Width=new GridLength(7,GridUnitType.Absolute)}
+                    new ColumnDefinition{Width=new GridLength(3,GridUnitType.Star)},
+                    new ColumnDefinition{Width=new GridLength(7,GridUnitType.Star)}
                 },
                 RowDefinitions =
                 {

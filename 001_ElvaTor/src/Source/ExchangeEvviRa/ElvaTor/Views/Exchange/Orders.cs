@@ -261,6 +261,7 @@ namespace ElvaTor.Views.Exchange
             {
                 UserDialogs.Instance.Toast("Unable to connect, please check internet connection");
                 IsBusy = false;
+                ListViewOrders.IsRefreshing = false;
                 return;
             }
             UserDialogs.Instance.ShowLoading();            
