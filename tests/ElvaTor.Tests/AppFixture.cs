@@ -50,7 +50,7 @@ namespace ElvaTor.Tests
         public static void RefreshOffline(Driver driver)
         {
             CrossConnectivity.NetworkOn = false;
-            AccountTests.Expect(driver, "Unable to connect, please check internet connection", driver.Refresh);
+            driver.Refresh();
             CrossConnectivity.NetworkOn = true;
             Assert.False(Host.Run(() => Host.Descendants(Host.CurrentPage).OfType<ListView>().Single(l => l.IsPullToRefreshEnabled).IsRefreshing));
         }

@@ -193,6 +193,7 @@ namespace ElvaTor.Tests
             driver.WaitText("INR 9.0000");
             Until(driver, () => !CoinRateHub.Connections.Contains(first), "the first hub connection closed");
             Assert.Empty(Host.Errors);
+            AppFixture.RefreshOffline(driver);
         }
 
         [Fact]

@@ -1105,7 +1105,10 @@ namespace ElvaTor.Views.Home
         async Task GetUserOpenOrders()
         {
             if (!CrossConnectivity.Current.IsConnected)
+            {
+                ListViewOpenOrders.IsRefreshing = false;
                 return;
+            }
             try
             {
                 var orders = await Common.Clients.GetExchangeClient().GetUserOrdersAsync(ApiKey, Helper.GetSetting("Token").ToString(), OpenOrdersOptions);
