@@ -17,31 +17,25 @@ namespace ElvaTor.Services
             {
                 case ServiceType.Account:
                     var address = new EndpointAddress(Common.Constants.Url("https://accounts.service.example/Account.svc"));
-                    client = (T)Convert.ChangeType( new AccountClient(basic, address),typeof(AccountClient));
+                    client = (T)(object)new AccountClient(basic, address);
                     break;
                 case ServiceType.Coin:
-                    var ff = new HttpClient { BaseAddress = new Uri(Common.Constants.Url("https://orders.service.example/"))};
-                    client = (T)Convert.ChangeType(new CoinsClient(ff), typeof(CoinsClient));
+                    client = (T)(object)new CoinsClient(new HttpClient { BaseAddress = new Uri(Common.Constants.Url("https://orders.service.example/"))});
                     break;
                 case ServiceType.Exchange:
-                    var ff1 = new HttpClient { BaseAddress = new Uri(Common.Constants.Url("https://orders.service.example/")) };
-                    client = (T)Convert.ChangeType(new ExchangeClient(ff1), typeof(ExchangeClient));
+                    client = (T)(object)new ExchangeClient(new HttpClient { BaseAddress = new Uri(Common.Constants.Url("https://orders.service.example/")) });
                     break;
                 case ServiceType.Wallet:
-                    var ff2 = new HttpClient { BaseAddress = new Uri(Common.Constants.Url("https://orders.service.example/")) };
-                    client = (T)Convert.ChangeType(new WalletsClient(ff2), typeof(WalletsClient));
+                    client = (T)(object)new WalletsClient(new HttpClient { BaseAddress = new Uri(Common.Constants.Url("https://orders.service.example/")) });
                     break;
                 case ServiceType.Notification:
-                    var ffw = new HttpClient { BaseAddress = new Uri(Common.Constants.Url("https://orders.service.example/")) };
-                    client = (T)Convert.ChangeType(new NotificationClient(ffw), typeof(NotificationClient));
+                    client = (T)(object)new NotificationClient(new HttpClient { BaseAddress = new Uri(Common.Constants.Url("https://orders.service.example/")) });
                     break;
                 case ServiceType.Support:
-                    var ffws = new HttpClient { BaseAddress = new Uri(Common.Constants.Url("https://orders.service.example/")) };
-                    client = (T)Convert.ChangeType(new SupportClient(ffws), typeof(SupportClient));
+                    client = (T)(object)new SupportClient(new HttpClient { BaseAddress = new Uri(Common.Constants.Url("https://orders.service.example/")) });
                     break;
                 case ServiceType.Referral:
-                    var ffwr = new HttpClient { BaseAddress = new Uri(Common.Constants.Url("https://orders.service.example/")) };
-                    client = (T)Convert.ChangeType(new ReferralClient(ffwr), typeof(ReferralClient));
+                    client = (T)(object)new ReferralClient(new HttpClient { BaseAddress = new Uri(Common.Constants.Url("https://orders.service.example/")) });
                     break;
             }
             return client;
