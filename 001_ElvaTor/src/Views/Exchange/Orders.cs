@@ -188,7 +188,7 @@ namespace ElvaTor.Views.Exchange
             ListViewOrders.ItemSelected += ListViewOrders_ItemSelected;
             ListViewOrders.ItemAppearing += ListViewOrders_ItemAppearing;
             ListViewOrders.Refreshing += ListViewOrders_Refreshing;
-            var content = new StackLayout()
+            Content = new StackLayout()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
@@ -197,7 +197,6 @@ namespace ElvaTor.Views.Exchange
                     ListViewOrders,
                 },
             };
-            Content = content;
             ToolbarItems.Add(new ToolbarItem
             {
                 Text = "Filter",

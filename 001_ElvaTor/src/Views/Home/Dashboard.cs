@@ -215,7 +215,7 @@ namespace ElvaTor.Views.Home
 				VerticalOptions = LayoutOptions.Center,
 				GestureRecognizers = { new TapGestureRecognizer { Command = new Command(async () =>
 				{					
-					await this.Navigation.PushAsync(new ChartDetailsWebView(TargetCurrency.CoinAbbreviation.ToString(), ReferenceCurrency.CoinAbbreviation.ToString(), IsEvviraSource));
+					await this.Navigation.PushAsync(new ChartDetailsWebView(TargetCurrency.CoinAbbreviation, ReferenceCurrency.CoinAbbreviation, IsEvviraSource));
 				})
 				}
 				}
@@ -250,7 +250,7 @@ namespace ElvaTor.Views.Home
 			Grid.SetColumnSpan(stackLayoutPairContainer, 3);
 			Grid.SetRow(stackLayoutPairContainer, 0);
 
-            var gridBuySell = new Plugin.Segmented.Control.SegmentedControl
+            var segmentedControlBuySell = new Plugin.Segmented.Control.SegmentedControl
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.Center,
@@ -265,10 +265,10 @@ namespace ElvaTor.Views.Home
                 },
                 SelectedSegment = 0
             };
-            Grid.SetColumn(gridBuySell, 0);
-            Grid.SetColumnSpan(gridBuySell, 4);
-            Grid.SetRow(gridBuySell, 0);
-            gridBuySell.OnSegmentSelected += BuySellSegment_OnSegmentSelected;
+            Grid.SetColumn(segmentedControlBuySell, 0);
+            Grid.SetColumnSpan(segmentedControlBuySell, 4);
+            Grid.SetRow(segmentedControlBuySell, 0);
+            segmentedControlBuySell.OnSegmentSelected += BuySellSegment_OnSegmentSelected;
 
             EntryOrderType = new Entry() { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Center, Text = "Limit order" ,IsEnabled=false};
             StackLayout stackLayoutOrderTypeContainer = new StackLayout()
@@ -512,7 +512,7 @@ namespace ElvaTor.Views.Home
                     new ColumnDefinition(){Width=new GridLength(1,GridUnitType.Star)},
                 }
             };
-            container.Children.Add(gridBuySell);
+            container.Children.Add(segmentedControlBuySell);
             container.Children.Add(stackLayoutOrderTypeContainer);
             container.Children.Add(FrameInputPriceInCurrency);
             container.Children.Add(InputPrice);
@@ -675,7 +675,7 @@ namespace ElvaTor.Views.Home
             Grid.SetColumnSpan(OrdersAreaGrid, 2);
             Grid.SetRow(OrdersAreaGrid, 1);
 
-            Label openOrders = new Label { HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Center, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)), Text = "Open orders", TextColor = Color.Gray };
+            Label labelOpenOrders = new Label { HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Center, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)), Text = "Open orders", TextColor = Color.Gray };
 
             var stackLayoutOpenOrders = new StackLayout
             {
@@ -684,7 +684,7 @@ namespace ElvaTor.Views.Home
                 Orientation = StackOrientation.Horizontal,
                 Children =
                 {
-                    openOrders,
+                    labelOpenOrders,
                 }
             };
             var boxViewOpenOrder = new BoxView
@@ -740,16 +740,16 @@ namespace ElvaTor.Views.Home
                 SeparatorVisibility = SeparatorVisibility.Default,
                 ItemTemplate = new DataTemplate(() =>
                 {
-                    Label labelCoins = new Label
+                    Label labelOrderDate = new Label
                     {
                         HorizontalOptions = LayoutOptions.FillAndExpand,
                         VerticalOptions = LayoutOptions.Fill,
                         FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label))
                     };
-                    labelCoins.SetBinding(Label.TextProperty, new Binding("OrderDate", converter: new DateTimeFormatConverter()));
-                    Grid.SetRow(labelCoins, 0);
-                    Grid.SetColumn(labelCoins, 0);
-                    Grid.SetColumnSpan(labelCoins, 2);
+                    labelOrderDate.SetBinding(Label.TextProperty, new Binding("OrderDate", converter: new DateTimeFormatConverter()));
+                    Grid.SetRow(labelOrderDate, 0);
+                    Grid.SetColumn(labelOrderDate, 0);
+                    Grid.SetColumnSpan(labelOrderDate, 2);
                     Label labelActualPrice = new Label
                     {
                         HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -859,7 +859,7 @@ namespace ElvaTor.Views.Home
                                 Height = new GridLength(1, GridUnitType.Auto)
                             }
                         },
-                        Children={boxViewOrderSideIndicator,labelCoins, labelCloseOrder, labelActualPrice,labelOrderValue, labelOrderFilledValue}
+                        Children={boxViewOrderSideIndicator,labelOrderDate, labelCloseOrder, labelActualPrice,labelOrderValue, labelOrderFilledValue}
                     };
                     return new ViewCell
                     {
@@ -1048,8 +1048,7 @@ namespace ElvaTor.Views.Home
                     PriceDecimalPairs.Add(new PriceDecimalPair() { Title = PriceDecimals[i] + " decimals", Value = PriceDecimals[i] });
                     decimalTitles[i] = PriceDecimals[i] + " decimals";
                 }
-                var action = await DisplayActionSheet("Select", "Cancel", null, decimalTitles);
-                string selectedDecimalPair = action;
+                string selectedDecimalPair = await DisplayActionSheet("Select", "Cancel", null, decimalTitles);
                 if (String.IsNullOrEmpty(selectedDecimalPair))
                     return;
                 PriceDecimalPair priceDecimal = PriceDecimalPairs.Find(x => x.Title == selectedDecimalPair);
@@ -1201,21 +1200,21 @@ namespace ElvaTor.Views.Home
                 IsCalculatingAmount = true;
                 return;
             }
-            decimal totalAmount = Convert.ToDecimal(InputAmount.Value);
+            decimal amount = Convert.ToDecimal(InputAmount.Value);
             decimal commission = await GetCommission();
-            LabelInputAmountInCurrency.Text = "≈" + SelectedCurrency.Symbol + (TargetCurrencyPrice * totalAmount * SelectedCurrency.Rate).ToString("F" + 2.ToString());
+            LabelInputAmountInCurrency.Text = "≈" + SelectedCurrency.Symbol + (TargetCurrencyPrice * amount * SelectedCurrency.Rate).ToString("F" + 2.ToString());
             IsCalculatingTotalAmount = true;
-            if (totalAmount == 0)
+            if (amount == 0)
             {
                 return;
             }
             if (OrderSide == OrderSide.Buy)
             {
-                EntryTotalAmount.Text = ((totalAmount + totalAmount * commission / 100) * Convert.ToDecimal(InputPrice.Value)).ToString("F8");
+                EntryTotalAmount.Text = ((amount + amount * commission / 100) * Convert.ToDecimal(InputPrice.Value)).ToString("F8");
             }
             else
             {
-                EntryTotalAmount.Text = ((totalAmount - totalAmount * commission / 100) * Convert.ToDecimal(InputPrice.Value)).ToString("F8");
+                EntryTotalAmount.Text = ((amount - amount * commission / 100) * Convert.ToDecimal(InputPrice.Value)).ToString("F8");
             }
         }
 
@@ -1315,14 +1314,14 @@ namespace ElvaTor.Views.Home
                     UserDialogs.Instance.Toast("You cannot make a bid lower than 25% of the current price!");
                     return;
                 }
-                WalletBalance refCurrency = await GetUserWalletBalance(ReferenceCurrency.CoinType);
-                if (refCurrency == null)
+                WalletBalance referenceWalletBalance = await GetUserWalletBalance(ReferenceCurrency.CoinType);
+                if (referenceWalletBalance == null)
                 {
                     UserDialogs.Instance.Toast("Unable to create order, check your internet connection");
                     return;
                 }
                 var totalCost = amount + (amount* commission / 100);
-                decimal availableBalance = refCurrency.AvailableBalance;
+                decimal availableBalance = referenceWalletBalance.AvailableBalance;
                 if ((totalCost) * price > availableBalance)
                 {
                     UserDialogs.Instance.Toast("Unable to create order, not enough balance");

@@ -11,7 +11,7 @@ namespace ElvaTor.Views.Home
     {
         public DashboardOrdersItemTemplate(int priceDecimals,int amountDecimals)
         {
-            var labelTradeType = new Label()
+            var labelPrice = new Label()
             {
                 HorizontalOptions = LayoutOptions.StartAndExpand,
                 VerticalOptions = LayoutOptions.Center,
@@ -19,9 +19,9 @@ namespace ElvaTor.Views.Home
             };
 
            
-            Grid.SetColumn(labelTradeType, 0);
-            labelTradeType.SetBinding(Label.TextColorProperty, new Binding("OrderSide", converter: new DashboardOrderSideColorConverter()));
-            labelTradeType.SetBinding(Label.TextProperty, new Binding("Price", converter:new OrderDecimalPlacesConverter(), converterParameter: priceDecimals));
+            Grid.SetColumn(labelPrice, 0);
+            labelPrice.SetBinding(Label.TextColorProperty, new Binding("OrderSide", converter: new DashboardOrderSideColorConverter()));
+            labelPrice.SetBinding(Label.TextProperty, new Binding("Price", converter:new OrderDecimalPlacesConverter(), converterParameter: priceDecimals));
 
             var labelCryptoValue = new Label()
             {
@@ -46,7 +46,7 @@ namespace ElvaTor.Views.Home
 
                 ColumnDefinitions = { new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) }, new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) } },
                 RowDefinitions = { new RowDefinition() { Height = new GridLength(10, GridUnitType.Auto) }, },
-                Children = { labelTradeType, labelCryptoValue }
+                Children = { labelPrice, labelCryptoValue }
                 
             };
 

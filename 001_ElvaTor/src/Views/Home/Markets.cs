@@ -125,7 +125,7 @@ namespace ElvaTor.Views.Home
                     Children = { labelCoinType, labelCoinName, labelLatestRateTitle, LabelLatestRate }
                 };
 
-                var overallGrid = new Frame()
+                var frameMarket = new Frame()
                 {
                     Padding = 4,
                     Margin = new Thickness(5,3),
@@ -139,7 +139,7 @@ namespace ElvaTor.Views.Home
 
                 return new ViewCell()
                 {
-                    View = overallGrid
+                    View = frameMarket
                 };
             });
 
@@ -149,7 +149,7 @@ namespace ElvaTor.Views.Home
                 ListViewMarkets.SelectedItem = null;
             };
 
-            var stackLayoutHistory = new StackLayout
+            var stackLayoutMarkets = new StackLayout
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
@@ -160,7 +160,7 @@ namespace ElvaTor.Views.Home
                  }
             };
 
-            this.Content = stackLayoutHistory;
+            this.Content = stackLayoutMarkets;
         }
 
         

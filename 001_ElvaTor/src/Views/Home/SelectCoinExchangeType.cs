@@ -79,15 +79,15 @@ namespace ElvaTor.Views.Home
 					Grid.SetRowSpan(labelTextBase, 2);
 					labelTextBase.SetBinding(Label.TextProperty, new Binding(".", converter: new SelectCoinExchangeTypeTextConverter()));
 
-                    Label labelTextTarget = new Label
+                    Label labelRate = new Label
                     {
                         HorizontalOptions = LayoutOptions.End,
                         VerticalOptions = LayoutOptions.End,
                         TextColor = Color.FromHex("#757575"),
                     };
-                    Grid.SetColumn(labelTextTarget, 1);
-                    Grid.SetRow(labelTextTarget, 0);
-                    labelTextTarget.SetBinding(Label.TextProperty, new Binding("Rate", converter: new OrderDecimalPlacesConverter(), converterParameter: 8));
+                    Grid.SetColumn(labelRate, 1);
+                    Grid.SetRow(labelRate, 0);
+                    labelRate.SetBinding(Label.TextProperty, new Binding("Rate", converter: new OrderDecimalPlacesConverter(), converterParameter: 8));
 
                     Label labelTextRateLastUpdated = new Label
                     {
@@ -119,7 +119,7 @@ namespace ElvaTor.Views.Home
                     };
 
                     grid.Children.Add(labelTextBase);
-                    grid.Children.Add(labelTextTarget);
+                    grid.Children.Add(labelRate);
                     grid.Children.Add(labelTextRateLastUpdated);
 
                     return new ViewCell { View = grid };
