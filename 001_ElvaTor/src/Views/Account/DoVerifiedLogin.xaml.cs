@@ -192,7 +192,7 @@ namespace ElvaTor.Views.Account
                         {
                             Helper.SetSetting("UserId", e.Result.UserId);
                             Helper.SetSetting("Token", e.Result.Token);
-                            Helper.SetSetting("Validity", (object)e.Result.Validity);
+                            Helper.SetSetting("Validity", e.Result.Validity);
                             Helper.SetSetting("Name", e.Result.Name);
                             IsVerified = true;
                             if (e.Result.Status == "CONTACTVERIFY")

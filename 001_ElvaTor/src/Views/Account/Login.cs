@@ -31,8 +31,7 @@ namespace ElvaTor.Views.Account
         protected override async void OnAppearing()
         {
             base.OnAppearing();
-            Dashboard page = new Dashboard();
-            await page.CheckAppVersion();
+            await new Dashboard().CheckAppVersion();
         }
         private void InitializeComponent(string userName = null)
         {
@@ -304,7 +303,7 @@ namespace ElvaTor.Views.Account
                                         else
                                         {
                                             accountClient.GetUserIdentityAsync(Helper.GetSetting("UserId").ToString(), Helper.GetSetting("Token").ToString());
-                                            accountClient.GetUserIdentityCompleted += UserServicesClient_GetUserIdentityCompleted;
+                                            accountClient.GetUserIdentityCompleted += AccountClient_GetUserIdentityCompleted;
 
                                         }
 
@@ -331,7 +330,7 @@ namespace ElvaTor.Views.Account
 				accountClient.LoginAccountCompleted -= AccountClient_LoginAccountCompleted;
 			}
 		}
-		void UserServicesClient_GetUserIdentityCompleted(object sender, GetUserIdentityCompletedEventArgs e)
+		void AccountClient_GetUserIdentityCompleted(object sender, GetUserIdentityCompletedEventArgs e)
 		{
 			try
 			{
@@ -347,14 +346,14 @@ namespace ElvaTor.Views.Account
 					{
 						Helper.SetSetting("IdCardStatus", e.Result.Status);
 						accountClient.GetBankDetailsAsync(Helper.GetSetting("UserId").ToString(), Helper.GetSetting("Token").ToString());
-						accountClient.GetBankDetailsCompleted += UserServicesClient_GetBankDetailsCompleted;
+						accountClient.GetBankDetailsCompleted += AccountClient_GetBankDetailsCompleted;
 					}
 					else
 					{
 						Helper.SetSetting("IdCardStatus", "-1");
 						Application.Current.MainPage = new BankDetails("0","");
 					}
-					accountClient.GetUserIdentityCompleted -= UserServicesClient_GetUserIdentityCompleted;
+					accountClient.GetUserIdentityCompleted -= AccountClient_GetUserIdentityCompleted;
 				});
 			}
 			catch (Exception ex)
@@ -363,7 +362,7 @@ namespace ElvaTor.Views.Account
 			}
 
 		}
-		void UserServicesClient_GetBankDetailsCompleted(object sender, GetBankDetailsCompletedEventArgs e)
+		void AccountClient_GetBankDetailsCompleted(object sender, GetBankDetailsCompletedEventArgs e)
 		{
 			try
 			{
@@ -385,7 +384,7 @@ namespace ElvaTor.Views.Account
 						Helper.SetSetting("BankStatus", "-1");
 						Application.Current.MainPage = new BankDetails("0","");
 					}
-					accountClient.GetBankDetailsCompleted -= UserServicesClient_GetBankDetailsCompleted;
+					accountClient.GetBankDetailsCompleted -= AccountClient_GetBankDetailsCompleted;
 				});
 			}
 			catch (Exception ex)

@@ -154,7 +154,7 @@ namespace ElvaTor.Views.Account
                 userSetting.Value = PickerSelectedCurrency.SelectedItem.ToString();
 
                 AccountClient _accountClient = Clients.GetAccountsClient();
-                _accountClient.UpdateSettingCompleted += AccountClient_UpdateCurrencyRates;
+                _accountClient.UpdateSettingCompleted += AccountClient_UpdateCurrencySettingCompleted;
                 _accountClient.UpdateSettingAsync(UserId: Helper.GetSetting("UserId").ToString(), userSetting, Token: Helper.GetSetting("Token").ToString());
 
                 UserDialogs.Instance.ShowLoading();
@@ -264,7 +264,7 @@ namespace ElvaTor.Views.Account
             });
         }
 
-        private void AccountClient_UpdateCurrencyRates(object sender, UpdateSettingCompletedEventArgs e)
+        private void AccountClient_UpdateCurrencySettingCompleted(object sender, UpdateSettingCompletedEventArgs e)
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
@@ -281,7 +281,7 @@ namespace ElvaTor.Views.Account
                 }
                 UserDialogs.Instance.HideLoading();
 
-                ((AccountClient)sender).UpdateSettingCompleted -= AccountClient_UpdateCurrencyRates;
+                ((AccountClient)sender).UpdateSettingCompleted -= AccountClient_UpdateCurrencySettingCompleted;
             });
         }
         private void AccountClient_GetUserSettingsCompleted(object sender, GetUserSettingsCompletedEventArgs e)
@@ -312,9 +312,9 @@ namespace ElvaTor.Views.Account
 
                     if (Helper.GetSetting("SelectedCurrency") == null || Helper.GetSetting("SelectedCurrency").ToString()=="")
                     {
-                        string c= RegionInfo.CurrentRegion.ISOCurrencySymbol ?? "USD";
-                        Helper.SetSetting("SelectedCurrency", c);
-                        PickerSelectedCurrency.SelectedItem = c;
+                        string currencyCode= RegionInfo.CurrentRegion.ISOCurrencySymbol ?? "USD";
+                        Helper.SetSetting("SelectedCurrency", currencyCode);
+                        PickerSelectedCurrency.SelectedItem = currencyCode;
                     }
                 }
                 UserDialogs.Instance.HideLoading();

@@ -192,15 +192,15 @@ namespace ElvaTor.Views.Account
 
             if (contact != null)
             {
-                DoVerifiedLogin resetPasswordPage = new DoVerifiedLogin(UserId, contact);
-                resetPasswordPage.Disappearing += (a,o) => {
+                DoVerifiedLogin verifiedLoginPage = new DoVerifiedLogin(UserId, contact);
+                verifiedLoginPage.Disappearing += (a,o) => {
 
-                    IsVerified = resetPasswordPage.IsVerified;
+                    IsVerified = verifiedLoginPage.IsVerified;
                     IsVerifying = false;
                 };
 
                 IsVerifying = true;
-                Navigation.PushAsync(resetPasswordPage);
+                Navigation.PushAsync(verifiedLoginPage);
 
             }
         }

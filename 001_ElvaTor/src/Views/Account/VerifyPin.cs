@@ -71,14 +71,14 @@ namespace ElvaTor.Views.Account
                 GestureRecognizers =
                     {
                         new TapGestureRecognizer {
-                        Command = new Command(async () => {await DoSomethingCommon("1"); }) }
+                        Command = new Command(async () => {await Number("1"); }) }
                     }
             };
             Grid.SetColumn(numberStackLayout1, 0);
             Grid.SetRow(numberStackLayout1, 0);
             PinText1.GestureRecognizers.Add(new TapGestureRecognizer()
             {
-                Command = new Command(async () => { await DoSomethingCommon("1"); })
+                Command = new Command(async () => { await Number("1"); })
             });
             Label PinText2 = new Label()
             {
@@ -96,7 +96,7 @@ namespace ElvaTor.Views.Account
                 GestureRecognizers =
                     {
                         new TapGestureRecognizer {
-                            Command = new Command(async () => {await DoSomethingCommon("2"); })
+                            Command = new Command(async () => {await Number("2"); })
                         }
                     }
             };
@@ -104,7 +104,7 @@ namespace ElvaTor.Views.Account
             Grid.SetRow(numberStackLayout2, 0);
             PinText2.GestureRecognizers.Add(new TapGestureRecognizer()
             {
-                Command = new Command(async () => { await DoSomethingCommon("2"); })
+                Command = new Command(async () => { await Number("2"); })
             });
             Label PinText3 = new Label()
             {
@@ -122,14 +122,14 @@ namespace ElvaTor.Views.Account
                 GestureRecognizers =
                     {
                         new TapGestureRecognizer {
-                        Command = new Command(async () => {await DoSomethingCommon("3"); }) }
+                        Command = new Command(async () => {await Number("3"); }) }
                     }
             };
             Grid.SetColumn(numberStackLayout3, 2);
             Grid.SetRow(numberStackLayout3, 0);
             PinText3.GestureRecognizers.Add(new TapGestureRecognizer()
             {
-                Command = new Command(async () => { await DoSomethingCommon("3"); })
+                Command = new Command(async () => { await Number("3"); })
             });
             Label PinText4 = new Label()
             {
@@ -147,14 +147,14 @@ namespace ElvaTor.Views.Account
                 GestureRecognizers =
                     {
                         new TapGestureRecognizer {
-                        Command = new Command(async () => {await DoSomethingCommon("4"); }) }
+                        Command = new Command(async () => {await Number("4"); }) }
                     }
             };
             Grid.SetColumn(numberStackLayout4, 0);
             Grid.SetRow(numberStackLayout4, 1);
             PinText4.GestureRecognizers.Add(new TapGestureRecognizer()
             {
-                Command = new Command(async () => { await DoSomethingCommon("4"); })
+                Command = new Command(async () => { await Number("4"); })
             });
             Label PinText5 = new Label()
             {
@@ -172,14 +172,14 @@ namespace ElvaTor.Views.Account
                 GestureRecognizers =
                     {
                         new TapGestureRecognizer {
-                        Command = new Command(async () => {await DoSomethingCommon("5"); }) }
+                        Command = new Command(async () => {await Number("5"); }) }
                     }
             };
             Grid.SetColumn(numberStackLayout5, 1);
             Grid.SetRow(numberStackLayout5, 1);
             PinText5.GestureRecognizers.Add(new TapGestureRecognizer()
             {
-                Command = new Command(async () => { await DoSomethingCommon("5"); })
+                Command = new Command(async () => { await Number("5"); })
             });
             Label PinText6 = new Label()
             {
@@ -197,14 +197,14 @@ namespace ElvaTor.Views.Account
                 GestureRecognizers =
                     {
                         new TapGestureRecognizer {
-                        Command = new Command(async () => {await DoSomethingCommon("6"); }) }
+                        Command = new Command(async () => {await Number("6"); }) }
                     }
             };
             Grid.SetColumn(numberStackLayout6, 2);
             Grid.SetRow(numberStackLayout6, 1);
             PinText6.GestureRecognizers.Add(new TapGestureRecognizer()
             {
-                Command = new Command(async () => { await DoSomethingCommon("6"); })
+                Command = new Command(async () => { await Number("6"); })
             });
             Label PinText7 = new Label()
             {
@@ -222,14 +222,14 @@ namespace ElvaTor.Views.Account
                 GestureRecognizers =
                     {
                         new TapGestureRecognizer {
-                        Command = new Command(async () => {await DoSomethingCommon("7"); }) }
+                        Command = new Command(async () => {await Number("7"); }) }
                     }
             };
             Grid.SetColumn(numberStackLayout7, 0);
             Grid.SetRow(numberStackLayout7, 2);
             PinText7.GestureRecognizers.Add(new TapGestureRecognizer()
             {
-                Command = new Command(async () => { await DoSomethingCommon("7"); })
+                Command = new Command(async () => { await Number("7"); })
             });
             Label PinText8 = new Label()
             {
@@ -247,14 +247,14 @@ namespace ElvaTor.Views.Account
                 GestureRecognizers =
                     {
                         new TapGestureRecognizer {
-                        Command = new Command(async () => {await DoSomethingCommon("8"); }) }
+                        Command = new Command(async () => {await Number("8"); }) }
                     }
             };
             Grid.SetColumn(numberStackLayout8, 1);
             Grid.SetRow(numberStackLayout8, 2);
             PinText8.GestureRecognizers.Add(new TapGestureRecognizer()
             {
-                Command = new Command(async () => { await DoSomethingCommon("8"); })
+                Command = new Command(async () => { await Number("8"); })
             });
             Label PinText9 = new Label()
             {
@@ -272,14 +272,14 @@ namespace ElvaTor.Views.Account
                 GestureRecognizers =
                     {
                         new TapGestureRecognizer {
-                        Command = new Command(async () => {await DoSomethingCommon("9"); }) }
+                        Command = new Command(async () => {await Number("9"); }) }
                     }
             };
             Grid.SetColumn(numberStackLayout9, 2);
             Grid.SetRow(numberStackLayout9, 2);
             PinText9.GestureRecognizers.Add(new TapGestureRecognizer()
             {
-                Command = new Command(async () => { await DoSomethingCommon("9"); })
+                Command = new Command(async () => { await Number("9"); })
             });
             Label PinText0 = new Label()
             {
@@ -297,14 +297,14 @@ namespace ElvaTor.Views.Account
                 GestureRecognizers =
                     {
                         new TapGestureRecognizer {
-                        Command = new Command(async () => {await DoSomethingCommon("0"); }) }
+                        Command = new Command(async () => {await Number("0"); }) }
                     }
             };
             Grid.SetColumn(numberStackLayout0, 1);
             Grid.SetRow(numberStackLayout0, 3);
             PinText0.GestureRecognizers.Add(new TapGestureRecognizer()
             {
-                Command = new Command(async () => { await DoSomethingCommon("0"); })
+                Command = new Command(async () => { await Number("0"); })
             });
             Image backImage = new Image { HorizontalOptions = LayoutOptions.CenterAndExpand, Source = "cross.png", VerticalOptions = LayoutOptions.CenterAndExpand };
             StackLayout backStackLayout = new StackLayout
@@ -315,14 +315,14 @@ namespace ElvaTor.Views.Account
                 GestureRecognizers =
                     {
                         new TapGestureRecognizer {
-                        Command = new Command(async () => {await DoSomethingCommon(""); }) }
+                        Command = new Command(async () => {await Number(""); }) }
                     }
             };
             Grid.SetColumn(backStackLayout, 2);
             Grid.SetRow(backStackLayout, 3);
             backImage.GestureRecognizers.Add(new TapGestureRecognizer()
             {
-                Command = new Command(async () => { await DoSomethingCommon(""); })
+                Command = new Command(async () => { await Number(""); })
             });
             Grid numberGrid = new Grid
             {
@@ -362,7 +362,7 @@ namespace ElvaTor.Views.Account
 
             Content = grid;
 
-            async Task DoSomethingCommon(string input)
+            async Task Number(string input)
             {
                 if (!string.IsNullOrWhiteSpace(input))
                 {
@@ -422,8 +422,7 @@ namespace ElvaTor.Views.Account
         {
             try
             {
-                var hashedInput = new SHA1Managed();
-                var hash = BitConverter.ToString(hashedInput.ComputeHash(Encoding.UTF8.GetBytes(this.PINInput))).Replace("-", "").ToLower();
+                var hash = BitConverter.ToString(new SHA1Managed().ComputeHash(Encoding.UTF8.GetBytes(this.PINInput))).Replace("-", "").ToLower();
                 var pincode = Helper.GetSetting("PIN").ToString();
                 if (string.IsNullOrWhiteSpace(pincode))
                 {

@@ -29,7 +29,7 @@ namespace ElvaTor.Views.Account.Referrals
             }
             else
             {
-                Referral.Commission = 20;
+                Referral.Commission = Commission;
                 Referral.FriendCommission = 0;
                 Title = "Create Referral";
             }
@@ -166,17 +166,17 @@ namespace ElvaTor.Views.Account.Referrals
 
             buttonZeroPercent.Clicked += (s, e) =>
             {
-                Button(buttonZeroPercent, 0);
+                SelectFriendCommission(buttonZeroPercent, 0);
             };
 
             buttonFivePercent.Clicked += (s, e) =>
             {
-                Button(buttonFivePercent, 5);
+                SelectFriendCommission(buttonFivePercent, 5);
             };
 
             buttonTenPercent.Clicked += (s, e) =>
             {
-                Button(buttonTenPercent, 10);
+                SelectFriendCommission(buttonTenPercent, 10);
             };
 
             if (Referral.FriendCommission == 0)
@@ -199,7 +199,7 @@ namespace ElvaTor.Views.Account.Referrals
                 buttonTenPercent.IsEnabled = false;
             }
 
-            void Button(Button button, float commission)
+            void SelectFriendCommission(Button button, float commission)
             {
                 buttonZeroPercent.BackgroundColor = Color.White;
                 buttonFivePercent.BackgroundColor = Color.White;

@@ -17,10 +17,10 @@ namespace ElvaTor.Views.Account.Referrals
     public class ReferenceUsers : ContentPage
     {
         ObservableCollection<ReferenceUser> Referenceusers = new ObservableCollection<ReferenceUser>();
-        ListView ListViewOrders;
+        ListView ListViewFriends;
 
         ReferenceUserOptions ReferenceUserOptions = new ReferenceUserOptions { PageSize = 20, PageNumber = 0 };
-        Grid GridOrders;
+        Grid GridFriend;
 
         public ReferenceUsers()
         {
@@ -38,7 +38,7 @@ namespace ElvaTor.Views.Account.Referrals
         {
             BackgroundColor = Color.FromHex("#FBFBFB");
 
-            ListViewOrders = new ListView
+            ListViewFriends = new ListView
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
@@ -66,14 +66,14 @@ namespace ElvaTor.Views.Account.Referrals
                     Grid.SetRow(labelnameval, 0);
                     Grid.SetColumn(labelnameval, 1);
 
-                    Label labelstatus = new Label
+                    Label labelCreatedOn = new Label
                     {
                         HorizontalOptions = LayoutOptions.FillAndExpand,
                         VerticalOptions = LayoutOptions.Fill,
                     };
-                    Grid.SetRow(labelstatus, 0);
-                    Grid.SetColumn(labelstatus, 2);
-                    Grid.SetColumnSpan(labelstatus, 2);
+                    Grid.SetRow(labelCreatedOn, 0);
+                    Grid.SetColumn(labelCreatedOn, 2);
+                    Grid.SetColumnSpan(labelCreatedOn, 2);
 
                     Label labelreferenceid = new Label
                     {
@@ -97,11 +97,11 @@ namespace ElvaTor.Views.Account.Referrals
 
                     labelnameval.SetBinding(Label.TextProperty, new Binding("Name"));
 
-                    labelstatus.SetBinding(Label.TextProperty, new Binding("CreatedOn", converter: new DateTimeFormatConverter()));
+                    labelCreatedOn.SetBinding(Label.TextProperty, new Binding("CreatedOn", converter: new DateTimeFormatConverter()));
 
                     labelreferenceidval.SetBinding(Label.TextProperty, new Binding("ReferenceId"));
 
-                    GridOrders = new Grid
+                    GridFriend = new Grid
                     {
                         HorizontalOptions = LayoutOptions.FillAndExpand,
                         VerticalOptions = LayoutOptions.FillAndExpand,
@@ -116,7 +116,7 @@ namespace ElvaTor.Views.Account.Referrals
                             new RowDefinition { Height=new GridLength(type:GridUnitType.Auto, value : 1) },
                             new RowDefinition { Height=new GridLength(type:GridUnitType.Auto, value : 1) }
                         },
-                        Children = { labelname, labelstatus, labelnameval, labelreferenceid, labelreferenceidval }
+                        Children = { labelname, labelCreatedOn, labelnameval, labelreferenceid, labelreferenceidval }
                     };
                     var frame = new Frame
                     {
@@ -126,43 +126,43 @@ namespace ElvaTor.Views.Account.Referrals
                         HasShadow = true,
                         HorizontalOptions = LayoutOptions.FillAndExpand,
                         VerticalOptions = LayoutOptions.Fill,
-                        Content = GridOrders,
+                        Content = GridFriend,
                     };
                     return new ViewCell { View = frame };
                 })
             };
 
-            ListViewOrders.ItemsSource = Referenceusers;
-            ListViewOrders.ItemSelected += ListViewOrders_ItemSelected;
-            ListViewOrders.ItemAppearing += ListViewOrders_ItemAppearing;
-            ListViewOrders.Refreshing += ListViewOrders_Refreshing;
+            ListViewFriends.ItemsSource = Referenceusers;
+            ListViewFriends.ItemSelected += ListViewFriends_ItemSelected;
+            ListViewFriends.ItemAppearing += ListViewFriends_ItemAppearing;
+            ListViewFriends.Refreshing += ListViewFriends_Refreshing;
 
             var stackLayout = new StackLayout
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
-                Children = { ListViewOrders }
+                Children = { ListViewFriends }
             };
 
             Content = stackLayout;
         }
 
-        private void ListViewOrders_Refreshing(object sender, EventArgs e)
+        private void ListViewFriends_Refreshing(object sender, EventArgs e)
         {
             ReferenceUserOptions.PageNumber = 0;
             Referenceusers.Clear();
             GetReferenceUsers();
         }
 
-        private void ListViewOrders_ItemAppearing(object sender, ItemVisibilityEventArgs e)
+        private void ListViewFriends_ItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
-            if (e.Item == Referenceusers[Referenceusers.Count - 1] && !IsBusy && !ListViewOrders.IsRefreshing && Referenceusers.Count >= 20)
+            if (e.Item == Referenceusers[Referenceusers.Count - 1] && !IsBusy && !ListViewFriends.IsRefreshing && Referenceusers.Count >= ReferenceUserOptions.PageSize)
             {
                 GetReferenceUsers();
             }
         }
 
-        private void ListViewOrders_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+        private void ListViewFriends_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             CoinOrder order = e.SelectedItem as CoinOrder;
             if (order != null)
@@ -172,7 +172,7 @@ namespace ElvaTor.Views.Account.Referrals
                     Navigation.PushAsync(new OrderDetails(order));
                 }
             }
-            ListViewOrders.SelectedItem = null;
+            ListViewFriends.SelectedItem = null;
         }
 
         private async Task GetReferenceUsers()
@@ -187,7 +187,7 @@ namespace ElvaTor.Views.Account.Referrals
             {
                 UserDialogs.Instance.Toast("Unable to connect, please check internet connection");
                 IsBusy = false;
-                ListViewOrders.IsRefreshing = false;
+                ListViewFriends.IsRefreshing = false;
                 return;
             }
 
@@ -225,7 +225,7 @@ namespace ElvaTor.Views.Account.Referrals
             {
                 UserDialogs.Instance.HideLoading();
                 IsBusy = false;
-                ListViewOrders.IsRefreshing = false;
+                ListViewFriends.IsRefreshing = false;
             }
         }
     }
