@@ -11,10 +11,10 @@ namespace ElvaTor.Views.Menu
 {
     public class Menu : MasterDetailPage
     {
-        private StackLayout stackLayoutsub;
+        private StackLayout stackLayoutSubProfile;
         private StackLayout stackLayoutSubWallet;
         private StackLayout stackLayoutSubOrder;
-        private bool IsSupport = false;
+        private bool IsProfile = false;
         private bool IsWallet = false;
         private bool IsOrder = false;
 
@@ -25,7 +25,7 @@ namespace ElvaTor.Views.Menu
 
             Detail = new NavigationPage(new Dashboard()) { BarBackgroundColor = Color.FromHex("#0583e5") };
 
-            var stackLayouDashboard = new StackLayout()
+            var stackLayoutDashboard = new StackLayout()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.Fill,
@@ -56,7 +56,7 @@ namespace ElvaTor.Views.Menu
                     }
             };
 
-            stackLayouDashboard.GestureRecognizers.Add(new TapGestureRecognizer
+            stackLayoutDashboard.GestureRecognizers.Add(new TapGestureRecognizer
             {
                 Command = new Command(() =>
                {
@@ -65,7 +65,7 @@ namespace ElvaTor.Views.Menu
                })
             });
 
-            var Supportplus = new Label
+            var Profileplus = new Label
             {
                 HeightRequest = 24,
                 HorizontalOptions = LayoutOptions.End,
@@ -95,7 +95,7 @@ namespace ElvaTor.Views.Menu
                 TextColor = Color.FromHex("#383636")
             };
 
-            var stackLayouSupport = new StackLayout()
+            var stackLayoutProfile = new StackLayout()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.Fill,
@@ -122,7 +122,7 @@ namespace ElvaTor.Views.Menu
                             Text = "My Profile",
                             FontAttributes = FontAttributes.Bold
                         },
-                        Supportplus
+                        Profileplus
                        
                     }
             };
@@ -421,14 +421,14 @@ namespace ElvaTor.Views.Menu
                 }
             };
 
-            stackLayouSupport.GestureRecognizers.Add(new TapGestureRecognizer
+            stackLayoutProfile.GestureRecognizers.Add(new TapGestureRecognizer
             {
                 Command = new Command(() => {
-                    if(!IsSupport)
+                    if(!IsProfile)
                     {
-                        IsSupport = true;
-                        Supportplus.Text = "-";
-                        stackLayoutsub.IsVisible = true;
+                        IsProfile = true;
+                        Profileplus.Text = "-";
+                        stackLayoutSubProfile.IsVisible = true;
                         stackLayoutViewProfile.IsVisible = true;
                         stackLayoutLoginHistory.IsVisible = true;
                         stackLayoutSettings.IsVisible = true;
@@ -440,10 +440,10 @@ namespace ElvaTor.Views.Menu
                     }
                     else
                     {
-                        IsSupport = false;
-                        Supportplus.Text = "+";
+                        IsProfile = false;
+                        Profileplus.Text = "+";
 
-                        stackLayoutsub.IsVisible = false;
+                        stackLayoutSubProfile.IsVisible = false;
                         stackLayoutViewProfile.IsVisible = false;
                         stackLayoutLoginHistory.IsVisible = false;
                         stackLayoutSettings.IsVisible = false;
@@ -456,7 +456,7 @@ namespace ElvaTor.Views.Menu
             });
 
 
-            var stackLayouWallet = new StackLayout()
+            var stackLayoutWallet = new StackLayout()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.Fill,
@@ -698,7 +698,7 @@ namespace ElvaTor.Views.Menu
                 }
             };
 
-            stackLayouWallet.GestureRecognizers.Add(new TapGestureRecognizer
+            stackLayoutWallet.GestureRecognizers.Add(new TapGestureRecognizer
             {
                 Command = new Command(() => {
                     if (!IsWallet)
@@ -728,7 +728,7 @@ namespace ElvaTor.Views.Menu
                 })
             });
 
-            var stackLayouOrder = new StackLayout()
+            var stackLayoutOrder = new StackLayout()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.Fill,
@@ -844,7 +844,7 @@ namespace ElvaTor.Views.Menu
                 }
             };
 
-            stackLayouOrder.GestureRecognizers.Add(new TapGestureRecognizer
+            stackLayoutOrder.GestureRecognizers.Add(new TapGestureRecognizer
             {
                 Command = new Command(() => {
                     if (!IsOrder)
@@ -868,7 +868,7 @@ namespace ElvaTor.Views.Menu
                 })
             });
 
-            var stackLayouSupport2 = new StackLayout()
+            var stackLayoutSupport = new StackLayout()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.End,
@@ -900,7 +900,7 @@ namespace ElvaTor.Views.Menu
                     }
             };
 
-            stackLayouSupport2.GestureRecognizers.Add(new TapGestureRecognizer
+            stackLayoutSupport.GestureRecognizers.Add(new TapGestureRecognizer
             {
                 Command = new Command(() =>
                 {
@@ -910,7 +910,7 @@ namespace ElvaTor.Views.Menu
                 })
             });
 
-            var stackLayouLogout = new StackLayout()
+            var stackLayoutLogout = new StackLayout()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.End,
@@ -942,7 +942,7 @@ namespace ElvaTor.Views.Menu
                     }
             };
 
-            stackLayouLogout.GestureRecognizers.Add(new TapGestureRecognizer
+            stackLayoutLogout.GestureRecognizers.Add(new TapGestureRecognizer
             {
                 Command = new Command(() =>
                 {
@@ -953,7 +953,7 @@ namespace ElvaTor.Views.Menu
                 })
             });
 
-            stackLayoutsub = new StackLayout()
+            stackLayoutSubProfile = new StackLayout()
             {
                 IsVisible = false,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -1126,7 +1126,7 @@ namespace ElvaTor.Views.Menu
                                 Source ="logo",
                                 Margin= 20
                             },
-                            stackLayouDashboard,
+                            stackLayoutDashboard,
                             new BoxView()
                             {
                                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -1134,8 +1134,8 @@ namespace ElvaTor.Views.Menu
                                 BackgroundColor = Color.Black,
                                 HeightRequest = 1
                             },
-                            stackLayouSupport,
-                            stackLayoutsub,
+                            stackLayoutProfile,
+                            stackLayoutSubProfile,
                             new BoxView()
                             {
                                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -1143,7 +1143,7 @@ namespace ElvaTor.Views.Menu
                                 BackgroundColor = Color.Black,
                                 HeightRequest = 1
                             },
-                            stackLayouWallet,
+                            stackLayoutWallet,
                             stackLayoutSubWallet,
                             new BoxView()
                             {
@@ -1152,7 +1152,7 @@ namespace ElvaTor.Views.Menu
                                 BackgroundColor = Color.Black,
                                 HeightRequest = 1
                             },
-                            stackLayouOrder,
+                            stackLayoutOrder,
                             stackLayoutSubOrder,
                             new BoxView()
                             {
@@ -1161,7 +1161,7 @@ namespace ElvaTor.Views.Menu
                                 BackgroundColor = Color.Black,
                                 HeightRequest = 1
                             },
-                            stackLayouSupport2,
+                            stackLayoutSupport,
                             new BoxView()
                             {
                                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -1169,7 +1169,7 @@ namespace ElvaTor.Views.Menu
                                 BackgroundColor = Color.FromHex("#383636"),
                                 HeightRequest = 1
                             },
-                            stackLayouLogout
+                            stackLayoutLogout
                         }
                 }
             };

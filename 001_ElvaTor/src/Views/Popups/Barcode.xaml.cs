@@ -13,11 +13,11 @@ namespace ElvaTor.Views.Popups
 
          Label LabelDepositAddress;
          Button ButtonCancel;
-        public Barcode(string labeldepositaddress)
+        public Barcode(string depositAddress)
         {
             LabelDepositAddress = new Label()
             {
-                Text = labeldepositaddress,
+                Text = depositAddress,
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label))
             };
 
@@ -29,7 +29,7 @@ namespace ElvaTor.Views.Popups
             {
                 Command = new Command(() => {
 
-                    DependencyService.Get<IClipBoard>().CopyToClipboard(labeldepositaddress);
+                    DependencyService.Get<IClipBoard>().CopyToClipboard(depositAddress);
                     Acr.UserDialogs.UserDialogs.Instance.Toast("Copied!");
 
                 })
@@ -55,7 +55,7 @@ namespace ElvaTor.Views.Popups
 
        
 
-            StackLayout stackLayoutProfileLayout = new StackLayout()
+            StackLayout stackLayoutContent = new StackLayout()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
@@ -83,7 +83,7 @@ namespace ElvaTor.Views.Popups
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.FillAndExpand,
                     Orientation = ScrollOrientation.Vertical,
-                    Content = stackLayoutProfileLayout
+                    Content = stackLayoutContent
                 },
 
 

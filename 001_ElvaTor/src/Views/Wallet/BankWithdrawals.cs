@@ -60,7 +60,7 @@ namespace ElvaTor.Views.Wallet
             Grid.SetRow(ListViewBankWithdrawals, 1);
             Grid.SetColumn(ListViewBankWithdrawals, 0);
             Grid.SetColumnSpan(ListViewBankWithdrawals, 2);
-            ListViewBankWithdrawals.ItemAppearing += ListViewTransactions_ItemAppearing;
+            ListViewBankWithdrawals.ItemAppearing += ListViewBankWithdrawals_ItemAppearing;
             ListViewBankWithdrawals.RefreshCommand = new Command(
                 async () =>
                 {
@@ -119,29 +119,29 @@ namespace ElvaTor.Views.Wallet
                 LabelCoinTypeValue.SetBinding(Label.TextProperty, new Binding("CoinType", converter: new CoinTypeTextConvertor()));
                 Grid.SetColumnSpan(LabelCoinTypeValue, 2);
 
-                Label LabelFromAddress = new Label()
+                Label LabelCreatedOn = new Label()
                 {
                     Text = "Created On:"
                 };
-                Grid.SetRow(LabelFromAddress, 2);
-                Grid.SetColumn(LabelFromAddress, 0);
+                Grid.SetRow(LabelCreatedOn, 2);
+                Grid.SetColumn(LabelCreatedOn, 0);
 
-                Label LabelFromAddressValue = new Label()
+                Label LabelCreatedOnValue = new Label()
                 {
                     HorizontalOptions = LayoutOptions.Start,
                     FontAttributes = FontAttributes.Bold
                 };
-                Grid.SetRow(LabelFromAddressValue, 2);
-                Grid.SetColumn(LabelFromAddressValue, 1);
-                LabelFromAddressValue.SetBinding(Label.TextProperty, new Binding("CreatedOn", converter: new DateTimeFormatConverter()));
-                Grid.SetColumnSpan(LabelFromAddressValue, 2);
+                Grid.SetRow(LabelCreatedOnValue, 2);
+                Grid.SetColumn(LabelCreatedOnValue, 1);
+                LabelCreatedOnValue.SetBinding(Label.TextProperty, new Binding("CreatedOn", converter: new DateTimeFormatConverter()));
+                Grid.SetColumnSpan(LabelCreatedOnValue, 2);
 
-                Label LabelToAddress = new Label()
+                Label LabelClosedOn = new Label()
                 {
                     Text = "Closed On:"
                 };
-                Grid.SetRow(LabelToAddress, 3);
-                Grid.SetColumn(LabelToAddress, 0);
+                Grid.SetRow(LabelClosedOn, 3);
+                Grid.SetColumn(LabelClosedOn, 0);
 
                 Label LabelClosedAt = new Label()
                 {
@@ -178,9 +178,9 @@ namespace ElvaTor.Views.Wallet
                         LabelStatus,
                         LabelCoinType,
                         LabelCoinTypeValue,
-                        LabelFromAddress,
-                        LabelFromAddressValue,
-                        LabelToAddress,
+                        LabelCreatedOn,
+                        LabelCreatedOnValue,
+                        LabelClosedOn,
                         LabelClosedAt,
                     }
                 };
@@ -199,7 +199,7 @@ namespace ElvaTor.Views.Wallet
                 return new ViewCell { View = Frame };
             });
 
-            Grid Parent = new Grid
+            Content = new Grid
             {
                 RowDefinitions =
                 {
@@ -216,7 +216,6 @@ namespace ElvaTor.Views.Wallet
                     LabelNodata,
                 }
             };
-            Content = Parent;
         }
 
         async void TapGestureRecognizerCancelRequest_Tapped(object sender, EventArgs e)
@@ -230,9 +229,9 @@ namespace ElvaTor.Views.Wallet
                     return;
                 }
 
-                var myBindingContext = sender as Label;
+                var labelStatus = sender as Label;
 
-                if (myBindingContext?.BindingContext is WithdrawalRequest withdrawalRequest)
+                if (labelStatus?.BindingContext is WithdrawalRequest withdrawalRequest)
                 {
                     if (withdrawalRequest.State != WithdrawalState.Pending)
                     {
@@ -351,12 +350,12 @@ namespace ElvaTor.Views.Wallet
             }
         }
 
-        void ListViewTransactions_ItemAppearing(object sender, ItemVisibilityEventArgs e)
+        void ListViewBankWithdrawals_ItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
             if (e.Item is WithdrawalRequest)
             {
-                var transaction = e.Item as WithdrawalRequest;
-                if (UserBankWithdrawals.Last() == transaction)
+                var withdrawalRequest = e.Item as WithdrawalRequest;
+                if (UserBankWithdrawals.Last() == withdrawalRequest)
                 {
                     if (ListViewBankWithdrawals.IsRefreshing || IsBusy || UserBankWithdrawals.Count < PageSize)
                     {

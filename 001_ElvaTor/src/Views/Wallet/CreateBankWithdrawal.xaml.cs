@@ -100,7 +100,7 @@ namespace ElvaTor.Views.Wallet
                     Margin = new Thickness(0, 12, 0, 0)
                 };
 
-                var LabelBankDetails = new Label
+                var LabelBankWithdrawals = new Label
                 {
                     Text = "Bank Withdrawals",
                     FontAttributes = FontAttributes.Bold,
@@ -110,7 +110,7 @@ namespace ElvaTor.Views.Wallet
                 };
                 var TapGestureRecognizer = new TapGestureRecognizer();
                 TapGestureRecognizer.Tapped += TapGestureRecognizer_Tapped;
-                LabelBankDetails.GestureRecognizers.Add(TapGestureRecognizer);
+                LabelBankWithdrawals.GestureRecognizers.Add(TapGestureRecognizer);
 
                 var LabelAccountHolderName = new Label
                 {
@@ -247,7 +247,7 @@ namespace ElvaTor.Views.Wallet
 
                         Children =
                         {
-                             LabelBankDetails,
+                             LabelBankWithdrawals,
                              PickerSelectedWalletType,
                              new StackLayout
                              {
@@ -625,8 +625,8 @@ namespace ElvaTor.Views.Wallet
                     return;
                 }
                 //Fetches fiat balance for current user     
-                var FiatBalance = FiatCoins[PickerSelectedWalletType.SelectedIndex];
-                var CoinType = FiatBalance.CoinType;
+                var FiatCoin = FiatCoins[PickerSelectedWalletType.SelectedIndex];
+                var CoinType = FiatCoin.CoinType;
 
                 var Result = await Common.Clients.GetWalletsClient().GetUserWalletBalanceAsync(Common.Helper.GetSetting("UserId").ToString(), CoinType, Common.Helper.GetSetting("Token").ToString());
                 if (Result == null)

@@ -21,7 +21,7 @@ namespace ElvaTor.Views.Wallet
         Label PendingBalance;
         Label LabelImportant;
         Label LabelDepositAddress;
-        Button ButtonQRScan;
+        Button ButtonShowQRCode;
         Button ButtonCopy;
 
         Grid GridFund;
@@ -219,7 +219,7 @@ namespace ElvaTor.Views.Wallet
             Grid.SetColumn(LabelDepositAddress, 0);
             Grid.SetColumnSpan(LabelDepositAddress, 2);
 
-            ButtonQRScan = new Button
+            ButtonShowQRCode = new Button
             {
                 Text = "Show QR Code",
                 TextColor = Color.Black,
@@ -229,8 +229,8 @@ namespace ElvaTor.Views.Wallet
                 BorderColor = Color.FromHex("#0583e5")
             };
 
-            Grid.SetRow(ButtonQRScan, 7);
-            Grid.SetColumn(ButtonQRScan, 0);
+            Grid.SetRow(ButtonShowQRCode, 7);
+            Grid.SetColumn(ButtonShowQRCode, 0);
             #endregion
 
             ButtonCopy = new Button()
@@ -246,7 +246,7 @@ namespace ElvaTor.Views.Wallet
             Grid.SetRow(ButtonCopy, 7);
             Grid.SetColumn(ButtonCopy, 1);
 
-            ButtonQRScan.Clicked += ButtonQRScan_ClickedAsync;
+            ButtonShowQRCode.Clicked += ButtonShowQRCode_ClickedAsync;
             ButtonCopy.Clicked += ButtonCopy_Clicked;
 
             var LabelPleaseNote = new Label
@@ -315,7 +315,7 @@ namespace ElvaTor.Views.Wallet
                     LabelDepositAddressTitle,
                     WalletSegment,
                     LabelDepositAddress,
-                    ButtonQRScan,
+                    ButtonShowQRCode,
                     ButtonCopy,
                     LabelPleaseNote,
                     LabelBeforeDescription,
@@ -350,7 +350,7 @@ namespace ElvaTor.Views.Wallet
 
             if (SegmentItems[e.Index].StyleId != null)
             {
-                LabelDepositAddress.Text = SegmentItems[e.Index].StyleId.ToString();
+                LabelDepositAddress.Text = SegmentItems[e.Index].StyleId;
                 DepositWalletNetwork = GetWalletNetwork(LabelDepositAddress.Text);
                 ShowNetworkInfo();
                 return;
@@ -501,7 +501,7 @@ namespace ElvaTor.Views.Wallet
             UserDialogs.Instance.Toast("Address copied!");
         }
 
-        private async void ButtonQRScan_ClickedAsync(object sender, EventArgs e)
+        private async void ButtonShowQRCode_ClickedAsync(object sender, EventArgs e)
         {
             if (string.IsNullOrWhiteSpace(LabelDepositAddress.Text))
                 return;
@@ -733,7 +733,7 @@ namespace ElvaTor.Views.Wallet
             try
             {
                 var userWallets = await client.GetUserWalletAsync(Helper.GetSetting("UserId").ToString(),
-                                                                  (int?)(network.HasValue ? (int)network.Value : -1),
+                                                                  network.HasValue ? (int)network.Value : -1,
                                                                   SelectedCoin,
                                                                   Helper.GetSetting("Token").ToString());
                 if (userWallets == null || userWallets.Count == 0)

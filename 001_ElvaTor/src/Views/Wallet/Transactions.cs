@@ -132,19 +132,18 @@ namespace ElvaTor.Views.Wallet
                 Grid.SetRow(labelAddress, 4);
                 Grid.SetColumn(labelAddress, 0);
 
-                Label labelNameValue = new Label { HorizontalOptions = LayoutOptions.Start, FontAttributes = FontAttributes.Bold };
-                Grid.SetRow(labelNameValue, 4);
-                Grid.SetColumn(labelNameValue, 1);
-                Grid.SetColumnSpan(labelNameValue, 2);
-                labelNameValue.SetBinding(Label.TextProperty, "ReceiverAddress");
+                Label labelAddressValue = new Label { HorizontalOptions = LayoutOptions.Start, FontAttributes = FontAttributes.Bold };
+                Grid.SetRow(labelAddressValue, 4);
+                Grid.SetColumn(labelAddressValue, 1);
+                Grid.SetColumnSpan(labelAddressValue, 2);
+                labelAddressValue.SetBinding(Label.TextProperty, "ReceiverAddress");
 
-                GridTransaction = new Grid { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand, Padding = new Thickness(10), ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) }, new ColumnDefinition { Width = new GridLength(2, GridUnitType.Star) }, new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) } }, RowDefinitions = { new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) }, new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) }, new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) }, new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) },  new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) } }, Children = { labelAmount, labelAmountValue, labelType, labelTxnIdPre, labelTxnId, labelCointType, labelCointTypeValue, labelDate, labelDateValue, labelAddress, labelNameValue } };
+                GridTransaction = new Grid { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand, Padding = new Thickness(10), ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) }, new ColumnDefinition { Width = new GridLength(2, GridUnitType.Star) }, new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) } }, RowDefinitions = { new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) }, new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) }, new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) }, new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) },  new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) } }, Children = { labelAmount, labelAmountValue, labelType, labelTxnIdPre, labelTxnId, labelCointType, labelCointTypeValue, labelDate, labelDateValue, labelAddress, labelAddressValue } };
 
                 GridTransaction.SetBinding(BackgroundColorProperty, new Binding("TransactionType", BindingMode.Default, new TransactionTypeColorConvertor()));
 
                 Frame frameGrid = new Frame { Padding = new Thickness(0), Margin = new Thickness(3), CornerRadius = 7, HasShadow = true, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Fill, Content = GridTransaction };
-                var template = new ViewCell { View = frameGrid };
-                return template;
+                return new ViewCell { View = frameGrid };
             });
 
             Content = new Grid
@@ -312,9 +311,8 @@ namespace ElvaTor.Views.Wallet
                     await DisplayAlert("Oops!", "Unable to load data, please try again", "Ok");
                     return;
                 }
-                var array = cryptoCoins;
-                array.Insert(0, new CryptoCoin { CoinName = "All" });
-                PickerCoinType.ItemsSource = array;
+                cryptoCoins.Insert(0, new CryptoCoin { CoinName = "All" });
+                PickerCoinType.ItemsSource = cryptoCoins;
                 PickerCoinType.ItemDisplayBinding = new Binding("CoinName");
                 PickerCoinType.SelectedIndex = 0;
                 PickerCoinType.SelectedIndexChanged -= PickerCoinType_SelectedIndexChanged;

@@ -29,7 +29,7 @@ namespace ElvaTor.Views.Wallet
         ObservableCollection<CryptoCoinBalance> WalletBalances = new ObservableCollection<CryptoCoinBalance>();
         ObservableCollection<CryptoCoin> CryptoCoins = new ObservableCollection<CryptoCoin>();
         Helper helper = new Helper();
-        bool IsBitkinChanging = false;
+        bool IsCoinAmountChanging = false;
         bool IsCurrencyChanging = false;
 
         WalletType WithdrawCoinType;
@@ -447,11 +447,11 @@ namespace ElvaTor.Views.Wallet
                 {
                     return;
                 }
-                double DollarValue = Convert.ToDouble(e.NewTextValue);
-                IsBitkinChanging = true;
-                if (DollarValue > 0)
+                double CurrencyAmount = Convert.ToDouble(e.NewTextValue);
+                IsCoinAmountChanging = true;
+                if (CurrencyAmount > 0)
                 {
-                    EntryCoinAmount.Text = (DollarValue / 
+                    EntryCoinAmount.Text = (CurrencyAmount / 
                         Convert.ToDouble(CoinRate) / Currencies[PickerSelectCurrency.SelectedIndex].Rate).ToString("F8");
                 }
                 else
@@ -488,9 +488,9 @@ namespace ElvaTor.Views.Wallet
         {
             try
             {
-                if (IsBitkinChanging)
+                if (IsCoinAmountChanging)
                 {
-                    IsBitkinChanging = false;
+                    IsCoinAmountChanging = false;
                     return;
                 }
                 if (e.OldTextValue == e.NewTextValue || string.IsNullOrWhiteSpace(e.NewTextValue))
